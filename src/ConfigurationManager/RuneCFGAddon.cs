@@ -6,12 +6,7 @@ using BepInEx;
 using BepInEx.Configuration;
 using HarmonyLib;
 using UnityEngine;
-using TMPro;
-using UnityEngine.UI;
-using UnityEngine.Serialization;
-using UnityEngine.EventSystems;
 using System.Linq;
-using Random = UnityEngine.Random;
 
 
 namespace ConfigurationManager

@@ -1,7 +1,5 @@
 using System.Runtime.CompilerServices;
 using UnityEngine;
-using UnityEngine.UI;
-using TMPro;
 
 namespace ConfigurationManager
 {
@@ -10,6 +8,7 @@ namespace ConfigurationManager
     internal enum RuneProfileOutcome
     {
         Ready,
+        PartialVerified,
         Unchanged,
         Locked,
         Missing,
@@ -53,7 +52,6 @@ namespace RuneConfig.Presentation
     using BepInEx.Configuration;
     using HarmonyLib;
     using UnityEngine;
-    using UnityEngine.UI;
 
     public interface IRuneCanvas
     {

@@ -227,7 +227,7 @@ namespace ConfigurationManager
                     // Compares the normalized target with the current value, so equivalent
                     // spellings of the same value count as Unchanged.
                     step.Outcome = step.Before == step.Target ? RuneProfileOutcome.Unchanged :
-                        binding.CanWrite() ? RuneProfileOutcome.Pending : RuneProfileOutcome.Locked;
+                        binding.CanWrite() ? RuneProfileOutcome.Ready : RuneProfileOutcome.Locked;
                 }
                 catch (Exception exception)
                 {
@@ -242,9 +242,9 @@ namespace ConfigurationManager
         {
             foreach (var step in steps)
             {
-                // Only steps that Plan marked Pending are written. Missing, Unchanged, Locked and
+                // Only steps that Plan marked Ready are written. Missing, Unchanged, Locked and
                 // Invalid steps are left as they are.
-                if (step.Outcome != RuneProfileOutcome.Pending) continue;
+                if (step.Outcome != RuneProfileOutcome.Ready) continue;
                 try
                 {
                     // Re-checks everything at write time because the setting may have changed

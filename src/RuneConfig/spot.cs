@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
+using RuneConfig.Presentation;
 
 namespace RuneConfig
 {
@@ -119,11 +120,11 @@ namespace RuneConfig
                 var args=numericWords;var score=Score(queryWords,e);
                 // An action whose name matches the first word at substring level or better takes
                 // the rest of the words as its arguments, when that beats the whole-query score.
-                if(e.Kind==RuneSpotKind.Action&&words.Length>1&&!Number.IsMatch(words[0])){var c=Score(words[0],new RuneSpotEntry{Name=e.Name});if(c>=65&&c>score){score=c;args=string.Join(" ",words.Skip(1));}}
+                if(e.Kind==RuneSpotKind.Command&&words.Length>1&&!Number.IsMatch(words[0])){var c=Score(words[0],new RuneSpotEntry{Name=e.Name});if(c>=65&&c>score){score=c;args=string.Join(" ",words.Skip(1));}}
                 if(score==0)continue;
                 hits.Add(new RuneSpotHit{
                     Entry=e,Score=score,Arguments=args,
-                    Text=e.Kind==RuneSpotKind.Action?e.Name+(args.Length>0?" "+args:""):e.Name});
+                    Text=e.Kind==RuneSpotKind.Command?e.Name+(args.Length>0?" "+args:""):e.Name});
             }
             return hits.OrderByDescending(x=>x.Score).ThenBy(x=>x.Entry.Kind).ThenBy(x=>x.Entry.Name,StringComparer.OrdinalIgnoreCase).ThenBy(x=>x.Entry.Owner,StringComparer.OrdinalIgnoreCase).ToList();
         }

@@ -235,7 +235,7 @@ namespace RuneConfig.Presentation
                 if (card.Intersects(Viewport))
                 {
                     canvas.Round(card, "#262626", 9);
-                    canvas.Text(r.Title, new Box(card.X + 18, y + 13, 450, 29), 18, "#E6E6E6", role: "heading", align: "left");
+                    canvas.Text(r.Title, new Box(card.X + 18, y + 13, 450, 29), 18, "#E6E6E6", font: "heading", align: "left");
                     Lines(canvas, r.Detail, new Box(card.X + 18, y + 41, 450, r.Height - 41), 15, "#AAAAAA", 20);
                     // This centers the stack of key combos vertically. Each combo takes 27 plus a
                     // 5 gap, and the last gap is dropped. For example, a 100-high card with two

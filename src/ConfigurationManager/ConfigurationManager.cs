@@ -1,0 +1,234 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using BepInEx;
+using BepInEx.Configuration;
+using ConfigurationManager.Utilities;
+using HarmonyLib;
+using RuneConfig.Presentation;
+using UnityEngine;
+
+namespace ConfigurationManager
+{
+    /// <summary>
+    /// The plug-in: one window over the design space of RuneGeometry, drawn through one canvas,
+    /// placed and scaled on screen, opened by its key and closed by its button, Esc or a press outside.
+    /// </summary>
+    [BepInPlugin(GUID, SoltafenBrand.Name, Version)]
+    public class ConfigurationManager : BaseUnityPlugin
+    {
+        public const string GUID = "soltafen.huginsdesk";
+        public const string Version = "1.0.0";
+
+        private static ConfigurationManager _instance;
+        private readonly RuneUnityCanvas _canvas = new RuneUnityCanvas();
+        private readonly RuneCloseClickGuard _guard = new RuneCloseClickGuard();
+        private readonly RuneWindowDrag _drag = new RuneWindowDrag();
+        private ConfigEntry<KeyboardShortcut> _toggleKey;
+        private ConfigEntry<bool> _lockControls;
+        private ConfigEntry<string> _language;
+        private ConfigEntry<float> _scale;
+        private ConfigEntry<float> _transparency;
+        private ConfigEntry<Vector2> _windowPosition;
+        private RuneOpacityState _opacity;
+        private RuneBrowserState _workspace;
+        private Harmony _harmony;
+        private Vector2 _position;
+        private bool _displayingWindow;
+        private string _status = "";
+
+        /// <summary>Raised when the window is shown or hidden.</summary>
+        public event EventHandler<ValueChangedEventArgs<bool>> DisplayingWindowChanged;
+
+        public bool DisplayingWindow
+        {
+            get => _displayingWindow;
+            set
+            {
+                if (_displayingWindow == value) return;
+                _displayingWindow = value;
+                if (!value)
+                {
+                    _canvas.ReleaseInput();
+                    _drag.End();
+                }
+                DisplayingWindowChanged?.Invoke(this, new ValueChangedEventArgs<bool>(value));
+            }
+        }
+
+        /// <summary>While true, the game's input reads nothing.</summary>
+        internal static bool BlocksGameInput =>
+            _instance != null && (_instance._displayingWindow && _instance._lockControls.Value || _instance._guard.Blocks(Time.frameCount));
+
+        internal static string RuneText(string ru, string en) => _instance != null && _instance.Russian ? ru : en;
+
+        private bool Russian => _language.Value == "ru";
+        private string WorkspacePath => Path.Combine(Paths.ConfigPath, GUID + ".workspace.json");
+
+        private void Awake()
+        {
+            _instance = this;
+            _toggleKey = Config.Bind("General", "Show config manager", new KeyboardShortcut(KeyCode.F1), "Opens and closes the window.");
+            _lockControls = Config.Bind("General", "Lock character controls", true, "While the window is open, the game reads no input.");
+            _language = Config.Bind("General", "Language", "en", new ConfigDescription("Language of the window.", new AcceptableValueList<string>("en", "ru")));
+            _scale = Config.Bind("Window", "Scale", 1f, new ConfigDescription("Largest scale of the window; it is fitted to the screen.", new AcceptableValueRange<float>(0.5f, 2f)));
+            _transparency = Config.Bind("Window", "Transparency", RuneOpacity.DefaultTransparency,
+                new ConfigDescription("Transparency of the window's background, in percent.", new AcceptableValueRange<float>(0f, RuneOpacity.MaxTransparency)));
+            _windowPosition = Config.Bind("Window", "Position", new Vector2(-1f, -1f), "Top-left corner of the window in screen pixels; negative centres it.");
+            _opacity = new RuneOpacityState(_transparency.Value);
+            _position = _windowPosition.Value;
+            _workspace = RuneWorkspaceStore.Load(WorkspacePath, out string warning);
+            if (warning != null) ShowStatus(warning);
+            _harmony = new Harmony(GUID);
+            _harmony.CreateClassProcessor(typeof(GameInputBlock)).Patch();
+        }
+
+        private void Update()
+        {
+            if (_guard.Button >= 0) _guard.Poll(Input.GetMouseButton(_guard.Button), Time.frameCount);
+            if (_toggleKey.Value.IsDown()) DisplayingWindow = !DisplayingWindow;
+        }
+
+        private void OnGUI()
+        {
+            if (!DisplayingWindow) return;
+            if (RuneTheme.NeedsRebuild) BuildTheme();
+            GUI.skin = RuneTheme.Skin;
+            Event e = Event.current;
+            float scale = RuneGeometry.Fit(Screen.width, Screen.height, _scale.Value);
+            Box window = WindowBox(scale);
+            Vector2 desktop = e.mousePosition;
+            if (e.type == EventType.KeyDown && e.keyCode == KeyCode.Escape)
+            {
+                DisplayingWindow = false;
+                e.Use();
+                return;
+            }
+            if (e.type == EventType.MouseDown && RuneOutsideClick.ShouldClose(desktop.x, desktop.y, e.button, GUIUtility.hotControl != 0, window, null, null))
+            {
+                // The game must not see this button until it is released.
+                _guard.Begin(e.button, Time.frameCount);
+                DisplayingWindow = false;
+                e.Use();
+                return;
+            }
+            if (_drag.Active) DragWindow(e, desktop);
+
+            GUI.matrix = Matrix4x4.TRS(new Vector3(window.X, window.Y, 0f), Quaternion.identity, new Vector3(scale, scale, 1f));
+            _canvas.BeginFrame();
+            DrawWindow(new RuneLayout(_workspace.SidebarCollapsed));
+            // Controls drawn above took their presses; what is left is background.
+            Vector2 local = e.mousePosition;
+            if (e.rawType == EventType.MouseDown && (!RuneLayout.Header.Contains(local.x, local.y) || RuneLayout.HeaderCanDrag(local.x, local.y))
+                && RuneWindowDrag.CanStart(local.x, local.y, e.button, true, e.type == EventType.Used, _canvas.IsCapturing, _canvas.PointerOverControl))
+            {
+                _drag.Begin(window, desktop.x, desktop.y);
+                e.Use();
+            }
+            GUITooltips.DrawTooltip(RuneGeometry.Width, RuneGeometry.Height);
+        }
+
+        private void DrawWindow(RuneLayout layout)
+        {
+            Color tint = GUI.color;
+            GUI.color = new Color(tint.r, tint.g, tint.b, tint.a * _opacity.Alpha);
+            RunePaint.Shell(_canvas, layout);
+            GUI.color = tint;
+            RunePaint.Chrome(_canvas, _language.Value, _lockControls.Value, _status, _opacity.Value, layout);
+            RuneProfilePaint.Header(_canvas, null, false, Russian);
+
+            if (_canvas.Button(RuneGeometry.Close, "rune-close", RuneText("Закрыть · Esc", "Close · Esc"))) DisplayingWindow = false;
+            if (_canvas.Button(layout.Collapse, "rune-collapse", RuneText("Список модов", "Mod list")))
+            {
+                _workspace.SidebarCollapsed = !_workspace.SidebarCollapsed;
+                SaveWorkspace();
+            }
+            _opacity.Set(RuneOpacity.FromSlider(_canvas.Slider(RuneGeometry.Transparency, "rune-transparency", RuneOpacity.ToSlider(_opacity.Value), true)));
+            if (_canvas.Button(RuneGeometry.TransparencyReset, "rune-transparency-reset", RuneText("Сбросить прозрачность", "Reset transparency")))
+                _opacity.Set(RuneOpacity.DefaultTransparency);
+            // A slider drag is saved once, on release.
+            if (!_canvas.IsCapturing) _opacity.Commit(value => _transparency.Value = value);
+            if (_canvas.Button(SoltafenBrand.Discord, "rune-discord", "Discord"))
+            {
+                string link = SoltafenBrand.DiscordLink(SoltafenBrand.DiscordUrl);
+                if (link != null) Application.OpenURL(link);
+            }
+        }
+
+        /// <summary>Moves the window with the pointer in screen pixels; the corner is saved on release.</summary>
+        private void DragWindow(Event e, Vector2 desktop)
+        {
+            if (e.type == EventType.MouseDrag)
+            {
+                if (_drag.Move(desktop.x, desktop.y, Screen.width, Screen.height, out Box moved)) _position = new Vector2(moved.X, moved.Y);
+                e.Use();
+            }
+            else if (e.type == EventType.MouseUp)
+            {
+                if (_drag.Moved) _windowPosition.Value = _position;
+                _drag.End();
+                e.Use();
+            }
+        }
+
+        /// <summary>The window on screen: at the saved corner, or centred, and kept on screen.</summary>
+        private Box WindowBox(float scale)
+        {
+            float width = RuneGeometry.Width * scale, height = RuneGeometry.Height * scale;
+            Vector2 corner = _position.x < 0f || _position.y < 0f ? new Vector2((Screen.width - width) / 2f, (Screen.height - height) / 2f) : _position;
+            return RuneLayout.ClampWindow(new Box(corner.x, corner.y, width, height), Screen.width, Screen.height);
+        }
+
+        private static void BuildTheme()
+        {
+            RuneTheme.Prepare();
+            var label = new GUIStyle(GUI.skin.label) { fontSize = 17 };
+            RuneTheme.Paint(label, "label", false);
+            var button = new GUIStyle(GUI.skin.button) { fontSize = 17 };
+            RuneTheme.Paint(button, "control", false);
+            RuneTheme.Finish(label, button);
+            RuneTheme.ApplySpecialStyles(RuneTheme.Skin.box, RuneTheme.Skin.label, RuneTheme.Skin.horizontalSlider, RuneTheme.Skin.horizontalSliderThumb, RuneTheme.Skin.textField);
+        }
+
+        private void SaveWorkspace()
+        {
+            try { RuneWorkspaceStore.Save(WorkspacePath, _workspace); }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            { ShowStatus(RuneText("Не удалось сохранить рабочую область: ", "Could not save workspace: ") + ex.Message); }
+        }
+
+        private void ShowStatus(string message)
+        {
+            _status = message;
+            Logger.LogWarning(message);
+        }
+
+        private void OnDestroy()
+        {
+            _harmony?.UnpatchAll(GUID);
+            _canvas.Clear();
+            RuneTheme.Dispose();
+            SoltafenBrandAssets.Dispose();
+            if (_instance == this) _instance = null;
+        }
+    }
+
+    /// <summary>Keeps the game's input reads empty while the window blocks them.</summary>
+    [HarmonyPatch]
+    internal static class GameInputBlock
+    {
+        private static IEnumerable<MethodBase> TargetMethods()
+        {
+            foreach (string name in new[] { "GetButton", "GetButtonDown", "GetButtonUp", "GetMouseButton", "GetMouseButtonDown", "GetMouseButtonUp" })
+                yield return AccessTools.Method(typeof(ZInput), name);
+        }
+
+        private static bool Prefix(ref bool __result)
+        {
+            if (!ConfigurationManager.BlocksGameInput) return true;
+            __result = false;
+            return false;
+        }
+    }
+}

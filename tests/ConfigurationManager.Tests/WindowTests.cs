@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Host;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one static world, so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ConfigurationManager.Tests
+{
+    /// <summary>The jobs, through the plug-in as the host example starts and drives it.</summary>
+    public sealed class WindowTests : IDisposable
+    {
+        private readonly string _game = Path.Combine(Path.GetTempPath(), "huginsdesk-test-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            FrameDriver.Reset();
+            Directory.Delete(_game, true);
+        }
+
+        private static List<string> Texts(HostGame game) => game.Run("screen").Select(line => line.Substring(line.IndexOf(' ') + 1)).ToList();
+
+        private static Rect Where(HostGame game, string text) => FrameDriver.Texts.First(t => t.Text == text).Rect;
+
+        [Fact]
+        public void KeyShowsTheWindowAndEscHidesIt()
+        {
+            var game = new HostGame(_game, 1920, 1080);
+            var shown = new List<bool>();
+            game.Plugin.DisplayingWindowChanged += (sender, e) => shown.Add(e.NewValue);
+
+            game.Run("key F1");
+            var texts = Texts(game);
+            foreach (string text in new[] { "Hugin's Desk", "Settings", "Help", "Mods", "SECTIONS", "Transparency", "12%", "Character controls locked" })
+                Assert.Contains(text, texts);
+            game.Run("key Escape");
+            Assert.Empty(Texts(game));
+            Assert.Equal(new[] { true, false }, shown);
+        }
+
+        [Fact]
+        public void RussianSettingTranslatesTheChrome()
+        {
+            Directory.CreateDirectory(Path.Combine(_game, "BepInEx", "config"));
+            File.WriteAllText(Path.Combine(_game, "BepInEx", "config", ConfigurationManager.GUID + ".cfg"), "[General]\nLanguage = ru\n");
+            var game = new HostGame(_game, 1920, 1080);
+
+            game.Run("key F1");
+            var texts = Texts(game);
+            Assert.Contains("Настройки", texts);
+            Assert.Contains("Моды", texts);
+            Assert.DoesNotContain("Settings", texts);
+        }
+
+        [Fact]
+        public void GameReadsNoInputWhileOpenNorWhileTheButtonOfAnOutsidePressIsHeld()
+        {
+            var game = new HostGame(_game, 1920, 1080);
+            game.Run("key F1");
+            FrameDriver.KeyDown(KeyCode.W);
+            FrameDriver.Frame();
+            Assert.False(ZInput.GetButton("Forward"));
+
+            game.Run("press 1900 1060");
+            Assert.Empty(Texts(game));
+            game.Run("wait 0.2");
+            Assert.True(Input.GetMouseButton(0));
+            Assert.False(ZInput.GetMouseButton(0));
+            Assert.False(ZInput.GetButton("Forward"));
+            game.Run("release 1900 1060");
+            game.Run("wait 0.05");
+            Assert.True(ZInput.GetButton("Forward"));
+            game.Run("press 1900 1060");
+            Assert.True(ZInput.GetMouseButton(0));
+        }
+
+        /// <summary>Clicks a point of the window's design space, through the window's place and scale on screen.</summary>
+        private static List<string> Click(HostGame game, float x, float y, float scale = 1f)
+        {
+            // The title is drawn at (65, 33) of the window.
+            Rect title = Where(game, "Hugin's Desk");
+            return game.Run(string.Format(CultureInfo.InvariantCulture, "click {0} {1}", title.x + (x - 65) * scale, title.y + (y - 33) * scale));
+        }
+
+        [Fact]
+        public void WindowIsDraggedScaledCollapsedAndTintedAcrossStarts()
+        {
+            var game = new HostGame(_game, 1920, 1080);
+            game.Run("key F1");
+            Rect title = Where(game, "Hugin's Desk");
+            // From the header's drag handle, 100 px right and 50 down.
+            game.Run(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3}", title.x + 211, title.y + 2, title.x + 311, title.y + 52));
+            Assert.Equal(title.x + 100, Where(game, "Hugin's Desk").x, 1);
+            Assert.Equal(title.y + 50, Where(game, "Hugin's Desk").y, 1);
+            Click(game, 236, 118);
+            Assert.DoesNotContain("Mods", Texts(game));
+            Click(game, 1039, 888);
+            Assert.Contains("40%", Texts(game));
+            game.Run("key RightArrow");
+            Assert.Contains("41%", Texts(game));
+            Assert.Contains("opened https://discord.gg/placeholder", Click(game, 1420, 889));
+
+            game = new HostGame(_game, 1920, 1080);
+            game.Run("key F1");
+            var texts = Texts(game);
+            Assert.Equal(title.x + 100, Where(game, "Hugin's Desk").x, 1);
+            Assert.DoesNotContain("Mods", texts);
+            Assert.Contains("41%", texts);
+            Click(game, 1193, 888);
+            Assert.Contains("12%", Texts(game));
+
+            game = new HostGame(_game, 1280, 720);
+            game.Run("key F1");
+            Assert.All(FrameDriver.Texts, t => Assert.True(t.Rect.xMax <= 1280 && t.Rect.yMax <= 720, t.Text));
+            Click(game, 1421, 43, RuneConfig.Presentation.RuneGeometry.Fit(1280, 720));
+            Assert.Empty(Texts(game));
+        }
+    }
+}
