@@ -8,13 +8,13 @@ namespace ConfigurationManager
     internal enum RuneProfileOutcome
     {
         Ready,
-        PartialVerified,
         Unchanged,
         Locked,
         Missing,
         Invalid,
         Conflict,
         Applied,
+        PartialVerified,
         Failed,
     }
 
@@ -24,6 +24,7 @@ namespace ConfigurationManager
     internal enum RuneUndoResult
     {
         Applied,
+        PartialVerified,
         Locked,
         Conflict,
         Rejected,
