@@ -24,7 +24,6 @@ namespace ConfigurationManager
     internal enum RuneUndoResult
     {
         Applied,
-        PartialVerified,
         Locked,
         Conflict,
         Rejected,
