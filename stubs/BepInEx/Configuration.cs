@@ -125,7 +125,6 @@ namespace BepInEx.Configuration
         private readonly Dictionary<ConfigDefinition, ConfigEntryBase> _entries = new Dictionary<ConfigDefinition, ConfigEntryBase>();
         private readonly Dictionary<ConfigDefinition, string> _orphans = new Dictionary<ConfigDefinition, string>();
         private readonly BepInPlugin _owner;
-        public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null) { }
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
         {
             ConfigFilePath = Path.GetFullPath(configPath);
@@ -210,8 +209,6 @@ namespace BepInEx.Configuration
         public IEnumerable<KeyCode> Modifiers => _modifiers ?? new KeyCode[0];
         /// <summary>The main key went down this frame with exactly its modifiers held.</summary>
         public bool IsDown() => MainKey != KeyCode.None && Input.GetKeyDown(MainKey) && ModifiersHeld();
-        public bool IsPressed() => MainKey != KeyCode.None && Input.GetKey(MainKey) && ModifiersHeld();
-        public bool IsUp() => MainKey != KeyCode.None && Input.GetKeyUp(MainKey) && ModifiersHeld();
         private bool ModifiersHeld()
         {
             var wanted = Modifiers.ToArray();
@@ -225,7 +222,6 @@ namespace BepInEx.Configuration
                 .Select(k => (KeyCode)Enum.Parse(typeof(KeyCode), k.Trim(), true)).ToArray();
             return keys.Length == 0 ? Empty : new KeyboardShortcut(keys[0], keys.Skip(1).ToArray());
         }
-        public override string ToString() => MainKey == KeyCode.None ? "Not set" : string.Join(" + ", Modifiers.Concat(new[] { MainKey }).Select(k => k.ToString()).ToArray());
     }
 
     /// <summary>Text forms of setting values in the .cfg file.</summary>
@@ -251,7 +247,6 @@ namespace BepInEx.Configuration
             }
             throw new InvalidOperationException("Cannot convert from type " + valueType);
         }
-        public static T ConvertToValue<T>(string value) => (T)ConvertToValue(value, typeof(T));
         public static object ConvertToValue(string value, Type valueType)
         {
             if (valueType == typeof(string)) return Regex.Unescape(value ?? "");

@@ -70,7 +70,7 @@ namespace UnityEngine
         public static void Type(char character) => Enqueue(EventType.KeyDown).character = character;
         public static void MouseDown(float x, float y, int button)
         {
-            _pointer = new Vector2(x, y); Input.Pointer = _pointer;
+            _pointer = new Vector2(x, y);
             Hold(KeyCode.Mouse0 + button, true);
             var e = Enqueue(EventType.MouseDown); e.button = button; e.clickCount = 1;
         }
@@ -78,19 +78,19 @@ namespace UnityEngine
         public static void MouseMove(float x, float y)
         {
             var delta = new Vector2(x, y) - _pointer;
-            _pointer = new Vector2(x, y); Input.Pointer = _pointer;
+            _pointer = new Vector2(x, y);
             int held = Enumerable.Range(0, 7).Where(b => Input.Held.Contains(KeyCode.Mouse0 + b)).DefaultIfEmpty(-1).First();
             var e = Enqueue(held >= 0 ? EventType.MouseDrag : EventType.MouseMove); e.delta = delta; e.button = Math.Max(0, held);
         }
         public static void MouseUp(float x, float y, int button)
         {
-            _pointer = new Vector2(x, y); Input.Pointer = _pointer;
+            _pointer = new Vector2(x, y);
             Hold(KeyCode.Mouse0 + button, false);
             var e = Enqueue(EventType.MouseUp); e.button = button; e.clickCount = 1;
         }
         public static void Wheel(float x, float y, float dx, float dy)
         {
-            _pointer = new Vector2(x, y); Input.Pointer = _pointer;
+            _pointer = new Vector2(x, y);
             Enqueue(EventType.ScrollWheel).delta = new Vector2(dx, dy);
         }
 
@@ -100,7 +100,7 @@ namespace UnityEngine
             Time.frameCount++; Time.deltaTime = seconds; Time.time += seconds;
             foreach (var b in Behaviours.ToArray())
             {
-                if (!b || !b.enabled) continue;
+                if (!b) continue;
                 if (Started.Add(b)) Call(b, "Start");
                 Call(b, "Update");
             }
@@ -112,7 +112,7 @@ namespace UnityEngine
                 if (e.type == EventType.Repaint) _drawing = new List<DrawnText>();
                 foreach (var b in Behaviours.ToArray())
                 {
-                    if (!b || !b.enabled) continue;
+                    if (!b) continue;
                     OnGUI(b, new Event(e, EventType.Layout));
                     OnGUI(b, e);
                 }

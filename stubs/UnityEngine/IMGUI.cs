@@ -31,12 +31,6 @@ namespace UnityEngine
         public EventModifiers modifiers { get; set; }
         /// <summary>In the current GUI space: through the inverse of GUI.matrix, less the open groups' offset.</summary>
         public Vector2 mousePosition { get => GUI.ScreenToGUI(_screen); set => _screen = GUI.GUIToScreen(value); }
-        public bool shift => (modifiers & EventModifiers.Shift) != 0;
-        public bool control => (modifiers & EventModifiers.Control) != 0;
-        public bool alt => (modifiers & EventModifiers.Alt) != 0;
-        public bool command => (modifiers & EventModifiers.Command) != 0;
-        public bool isMouse => type <= EventType.MouseDrag;
-        public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
         public void Use() { if (type != EventType.Repaint && type != EventType.Layout) type = EventType.Used; }
     }
 
@@ -45,7 +39,6 @@ namespace UnityEngine
         public static readonly GUIContent none = new GUIContent("");
         public string text { get; set; }
         public string tooltip { get; set; }
-        public GUIContent() : this("") { }
         public GUIContent(string text) : this(text, "") { }
         public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
     }
@@ -67,7 +60,7 @@ namespace UnityEngine
             padding = Copy(other.padding); margin = Copy(other.margin); border = Copy(other.border); overflow = Copy(other.overflow);
             normal = Copy(other.normal); hover = Copy(other.hover); active = Copy(other.active); focused = Copy(other.focused);
             onNormal = Copy(other.onNormal); onHover = Copy(other.onHover); onActive = Copy(other.onActive); onFocused = Copy(other.onFocused);
-            fixedWidth = other.fixedWidth; fixedHeight = other.fixedHeight; stretchWidth = other.stretchWidth; stretchHeight = other.stretchHeight;
+            fixedWidth = other.fixedWidth; fixedHeight = other.fixedHeight; stretchWidth = other.stretchWidth;
         }
         private static RectOffset Copy(RectOffset o) => new RectOffset(o.left, o.right, o.top, o.bottom);
         private static GUIStyleState Copy(GUIStyleState s) => new GUIStyleState { textColor = s.textColor, background = s.background };
@@ -94,7 +87,6 @@ namespace UnityEngine
         public float fixedWidth { get; set; }
         public float fixedHeight { get; set; }
         public bool stretchWidth { get; set; }
-        public bool stretchHeight { get; set; }
     }
 
     public sealed class GUISettings
@@ -157,7 +149,6 @@ namespace UnityEngine
             if (PendingFocus != null && Named.TryGetValue(PendingFocus, out int focusId) && focusId == id) { keyboardControl = id; PendingFocus = null; }
             return id;
         }
-        public static int GetControlID(int hint, FocusType focus) => GetControlID(hint, focus, new Rect());
     }
 
     public static class GUI
@@ -169,7 +160,6 @@ namespace UnityEngine
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         public static Color color { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
-        public static bool changed { get; set; }
         /// <summary>Set back to the default skin before every OnGUI call, as in the engine.</summary>
         public static GUISkin skin
         {
@@ -180,7 +170,7 @@ namespace UnityEngine
 
         internal static void BeginPass()
         {
-            matrix = Matrix4x4.identity; color = Color.white; enabled = true; changed = false; _skin = null;
+            matrix = Matrix4x4.identity; color = Color.white; enabled = true; _skin = null;
             Groups.Clear(); GUIUtility.BeginPass(); GUILayoutUtility.Cursor = 0;
         }
         private static Vector2 Offset => Groups.Count == 0 ? Vector2.zero : Groups.Peek().Offset;
@@ -211,7 +201,6 @@ namespace UnityEngine
         public static void EndGroup() => Groups.Pop();
 
         public static void Label(Rect position, string text, GUIStyle style) => FrameDriver.Draw(position, text);
-        public static void Label(Rect position, string text) => Label(position, text, skin.label);
         public static void DrawTexture(Rect position, Texture image) { }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend, float imageAspect, Color color, float borderWidth, float borderRadius) { }
@@ -237,8 +226,8 @@ namespace UnityEngine
             else if (e.type == EventType.MouseUp && GUIUtility.hotControl == id) { GUIUtility.hotControl = 0; e.Use(); }
             else if (enabled && e.type == EventType.KeyDown && GUIUtility.keyboardControl == id)
             {
-                if (e.keyCode == KeyCode.Backspace) { if (text.Length > 0) text = text.Substring(0, text.Length - 1); changed = true; e.Use(); }
-                else if (e.character != '\0' && !char.IsControl(e.character)) { text += e.character; changed = true; e.Use(); }
+                if (e.keyCode == KeyCode.Backspace) { if (text.Length > 0) text = text.Substring(0, text.Length - 1); e.Use(); }
+                else if (e.character != '\0' && !char.IsControl(e.character)) { text += e.character; e.Use(); }
             }
             else if (e.type == EventType.Repaint) FrameDriver.Draw(position, text);
             return text;
@@ -255,7 +244,7 @@ namespace UnityEngine
             else if (e.type == EventType.MouseUp && GUIUtility.hotControl == id)
             {
                 GUIUtility.hotControl = 0; e.Use();
-                if (position.Contains(e.mousePosition)) { changed = true; return true; }
+                if (position.Contains(e.mousePosition)) return true;
             }
             else if (e.type == EventType.Repaint) FrameDriver.Draw(position, content.text);
             return false;

@@ -23,7 +23,6 @@ namespace UnityEngine
             if (obj is MonoBehaviour behaviour) FrameDriver.Remove(behaviour);
             obj._destroyed = true;
         }
-        public static void DontDestroyOnLoad(Object target) { }
         public static T Instantiate<T>(T original) where T : Object
         {
             var copy = (T)original.MemberwiseClone();
@@ -42,13 +41,8 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
     }
 
-    public class Behaviour : Component
-    {
-        public bool enabled { get; set; } = true;
-    }
-
     /// <summary>Its Awake, Start, Update, OnGUI and OnDestroy are called by FrameDriver.</summary>
-    public class MonoBehaviour : Behaviour
+    public class MonoBehaviour : Component
     {
     }
 
@@ -66,7 +60,6 @@ namespace UnityEngine
             if (component is MonoBehaviour behaviour) FrameDriver.Add(behaviour);
             return component;
         }
-        public T GetComponent<T>() where T : Component => Components.Find(c => c is T) as T;
     }
 
     public class Texture : Object
@@ -105,7 +98,6 @@ namespace UnityEngine
             if (colors.Length != _pixels.Length) throw new ArgumentException("Array size must be width * height.");
             Array.Copy(colors, _pixels, colors.Length);
         }
-        public Color GetPixel(int x, int y) => _pixels[y * width + x];
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { if (makeNoLongerReadable) _readable = false; }
     }
 

@@ -21,15 +21,12 @@ namespace UnityEngine
     public static class Input
     {
         internal static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>(), Down = new HashSet<KeyCode>(), Up = new HashSet<KeyCode>();
-        internal static Vector2 Pointer;
         public static bool GetKey(KeyCode key) => Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => Down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => Up.Contains(key);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        /// <summary>Bottom-left origin, as in the engine.</summary>
-        public static Vector3 mousePosition => new Vector3(Pointer.x, Screen.height - Pointer.y, 0);
     }
 
     public static class Screen
@@ -42,8 +39,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; internal set; }
-        public static float unscaledTime => time;
-        public static float realtimeSinceStartup => time;
         public static float deltaTime { get; internal set; }
         public static int frameCount { get; internal set; }
     }
