@@ -16,7 +16,7 @@ namespace ConfigurationManager
     /// placed and scaled on screen, opened by its key and closed by its button, Esc or a press outside.
     /// </summary>
     [BepInPlugin(GUID, SoltafenBrand.Name, Version)]
-    public class ConfigurationManager : BaseUnityPlugin
+    public partial class ConfigurationManager : BaseUnityPlugin
     {
         public const string GUID = "soltafen.huginsdesk";
         public const string Version = "1.0.0";
@@ -31,6 +31,7 @@ namespace ConfigurationManager
         private ConfigEntry<float> _scale;
         private ConfigEntry<float> _transparency;
         private ConfigEntry<Vector2> _windowPosition;
+        private ConfigEntry<bool> _compactRows;
         private RuneOpacityState _opacity;
         private RuneBrowserState _workspace;
         private Harmony _harmony;
@@ -48,7 +49,8 @@ namespace ConfigurationManager
             {
                 if (_displayingWindow == value) return;
                 _displayingWindow = value;
-                if (!value)
+                if (value) CollectSettings();
+                else
                 {
                     _canvas.ReleaseInput();
                     _drag.End();
@@ -76,6 +78,7 @@ namespace ConfigurationManager
             _transparency = Config.Bind("Window", "Transparency", RuneOpacity.DefaultTransparency,
                 new ConfigDescription("Transparency of the window's background, in percent.", new AcceptableValueRange<float>(0f, RuneOpacity.MaxTransparency)));
             _windowPosition = Config.Bind("Window", "Position", new Vector2(-1f, -1f), "Top-left corner of the window in screen pixels; negative centres it.");
+            _compactRows = Config.Bind("Window", "Compact rows", false, "Lower setting rows without descriptions.");
             _opacity = new RuneOpacityState(_transparency.Value);
             _position = _windowPosition.Value;
             _workspace = RuneWorkspaceStore.Load(WorkspacePath, out string warning);
@@ -88,6 +91,7 @@ namespace ConfigurationManager
         {
             if (_guard.Button >= 0) _guard.Poll(Input.GetMouseButton(_guard.Button), Time.frameCount);
             if (_toggleKey.Value.IsDown()) DisplayingWindow = !DisplayingWindow;
+            if (_workspaceDirty && !_canvas.IsCapturing) SaveWorkspace();
         }
 
         private void OnGUI()
@@ -101,7 +105,9 @@ namespace ConfigurationManager
             Vector2 desktop = e.mousePosition;
             if (e.type == EventType.KeyDown && e.keyCode == KeyCode.Escape)
             {
-                DisplayingWindow = false;
+                // The top panel closes first, then the window.
+                if (_modPickerOpen) _modPickerOpen = false;
+                else DisplayingWindow = false;
                 e.Use();
                 return;
             }
@@ -117,7 +123,22 @@ namespace ConfigurationManager
 
             GUI.matrix = Matrix4x4.TRS(new Vector3(window.X, window.Y, 0f), Quaternion.identity, new Vector3(scale, scale, 1f));
             _canvas.BeginFrame();
+            Vector2 pointer = e.mousePosition;
+            // A panel over the window takes the input; a press outside it closes it.
+            if (_modPickerOpen && e.type == EventType.MouseDown && !ModPicker.Contains(pointer.x, pointer.y))
+            {
+                _modPickerOpen = false;
+                e.Use();
+            }
+            if (BrowseInput(e)) e.Use();
+            GUI.enabled = !_modPickerOpen;
             DrawWindow(new RuneLayout(_workspace.SidebarCollapsed));
+            GUI.enabled = true;
+            if (_modPickerOpen)
+            {
+                _canvas.BlockWindowDrag(ModPicker);
+                DrawModPicker();
+            }
             // Controls drawn above took their presses; what is left is background.
             Vector2 local = e.mousePosition;
             if (e.rawType == EventType.MouseDown && (!RuneLayout.Header.Contains(local.x, local.y) || RuneLayout.HeaderCanDrag(local.x, local.y))
@@ -142,7 +163,7 @@ namespace ConfigurationManager
             if (_canvas.Button(layout.Collapse, "rune-collapse", RuneText("Список модов", "Mod list")))
             {
                 _workspace.SidebarCollapsed = !_workspace.SidebarCollapsed;
-                SaveWorkspace();
+                _workspaceDirty = true;
             }
             _opacity.Set(RuneOpacity.FromSlider(_canvas.Slider(RuneGeometry.Transparency, "rune-transparency", RuneOpacity.ToSlider(_opacity.Value), true)));
             if (_canvas.Button(RuneGeometry.TransparencyReset, "rune-transparency-reset", RuneText("Сбросить прозрачность", "Reset transparency")))
@@ -154,6 +175,7 @@ namespace ConfigurationManager
                 string link = SoltafenBrand.DiscordLink(SoltafenBrand.DiscordUrl);
                 if (link != null) Application.OpenURL(link);
             }
+            DrawBrowser(layout);
         }
 
         /// <summary>Moves the window with the pointer in screen pixels; the corner is saved on release.</summary>
@@ -193,6 +215,7 @@ namespace ConfigurationManager
 
         private void SaveWorkspace()
         {
+            _workspaceDirty = false;
             try { RuneWorkspaceStore.Save(WorkspacePath, _workspace); }
             catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
             { ShowStatus(RuneText("Не удалось сохранить рабочую область: ", "Could not save workspace: ") + ex.Message); }
@@ -206,6 +229,7 @@ namespace ConfigurationManager
 
         private void OnDestroy()
         {
+            if (_workspaceDirty) SaveWorkspace();
             _harmony?.UnpatchAll(GUID);
             _canvas.Clear();
             RuneTheme.Dispose();

@@ -1,6 +1,7 @@
 // Stand-in for BepInEx.Configuration: ConfigFile with its .cfg file, entries, descriptions, acceptable values,
 // KeyboardShortcut and TomlTypeConverter.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -120,7 +121,7 @@ namespace BepInEx.Configuration
     }
 
     /// <summary>Settings of one .cfg file: read when created, written on every bind and change.</summary>
-    public class ConfigFile
+    public class ConfigFile : IEnumerable<KeyValuePair<ConfigDefinition, ConfigEntryBase>>
     {
         private readonly Dictionary<ConfigDefinition, ConfigEntryBase> _entries = new Dictionary<ConfigDefinition, ConfigEntryBase>();
         private readonly Dictionary<ConfigDefinition, string> _orphans = new Dictionary<ConfigDefinition, string>();
@@ -133,6 +134,8 @@ namespace BepInEx.Configuration
             else if (saveOnInit) Save();
         }
         public string ConfigFilePath { get; }
+        public IEnumerator<KeyValuePair<ConfigDefinition, ConfigEntryBase>> GetEnumerator() => _entries.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public bool SaveOnConfigSet { get; set; } = true;
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
