@@ -16,7 +16,7 @@ namespace ConfigurationManager
     /// placed and scaled on screen, opened by its key and closed by its button, Esc or a press outside.
     /// </summary>
     [BepInPlugin(GUID, SoltafenBrand.Name, Version)]
-    public class ConfigurationManager : BaseUnityPlugin
+    public partial class ConfigurationManager : BaseUnityPlugin
     {
         public const string GUID = "soltafen.huginsdesk";
         public const string Version = "1.0.0";
@@ -101,7 +101,7 @@ namespace ConfigurationManager
             Vector2 desktop = e.mousePosition;
             if (e.type == EventType.KeyDown && e.keyCode == KeyCode.Escape)
             {
-                DisplayingWindow = false;
+                if (!CloseTopPanel()) DisplayingWindow = false;
                 e.Use();
                 return;
             }
@@ -117,7 +117,11 @@ namespace ConfigurationManager
 
             GUI.matrix = Matrix4x4.TRS(new Vector3(window.X, window.Y, 0f), Quaternion.identity, new Vector3(scale, scale, 1f));
             _canvas.BeginFrame();
+            // Under an open guide the window takes no input.
+            GUI.enabled = !_helpOpen;
             DrawWindow(new RuneLayout(_workspace.SidebarCollapsed));
+            GUI.enabled = true;
+            if (_helpOpen) DrawHelp();
             // Controls drawn above took their presses; what is left is background.
             Vector2 local = e.mousePosition;
             if (e.rawType == EventType.MouseDown && (!RuneLayout.Header.Contains(local.x, local.y) || RuneLayout.HeaderCanDrag(local.x, local.y))
@@ -139,6 +143,7 @@ namespace ConfigurationManager
             RuneProfilePaint.Header(_canvas, null, false, Russian);
 
             if (_canvas.Button(RuneGeometry.Close, "rune-close", RuneText("Закрыть · Esc", "Close · Esc"))) DisplayingWindow = false;
+            if (_canvas.Button(RuneGeometry.Help, "rune-help")) _helpOpen = true;
             if (_canvas.Button(layout.Collapse, "rune-collapse", RuneText("Список модов", "Mod list")))
             {
                 _workspace.SidebarCollapsed = !_workspace.SidebarCollapsed;
@@ -154,6 +159,13 @@ namespace ConfigurationManager
                 string link = SoltafenBrand.DiscordLink(SoltafenBrand.DiscordUrl);
                 if (link != null) Application.OpenURL(link);
             }
+        }
+
+        /// <summary>Closes the topmost open panel, one line a panel from the top down; false when none is open.</summary>
+        private bool CloseTopPanel()
+        {
+            if (CloseHelp()) return true;
+            return false;
         }
 
         /// <summary>Moves the window with the pointer in screen pixels; the corner is saved on release.</summary>

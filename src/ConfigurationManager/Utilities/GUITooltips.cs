@@ -15,6 +15,9 @@ namespace ConfigurationManager.Utilities
             if (!string.IsNullOrEmpty(tooltip) && rect.Contains(Event.current.mousePosition)) _tip = tooltip;
         }
 
+        /// <summary>Forgets the tip registered so far in this pass, for a panel drawn over its control.</summary>
+        internal static void Clear() => _tip = null;
+
         /// <summary>Call at the end of the pass, in the window's space; the tip is kept inside the window.</summary>
         internal static void DrawTooltip(float width, float height)
         {
