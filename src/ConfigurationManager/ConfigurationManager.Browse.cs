@@ -168,7 +168,7 @@ namespace ConfigurationManager
                 RunePaint.Navigation(_canvas, row, layout.Collapsed ? null : mod.Title, mod.Icon ? null : "all-mods", tab != null && tab.PluginGuid == mod.Guid);
                 if (mod.Icon) _canvas.Texture(mod.Icon, new Box(row.X + 14f, row.Y + 9f, 24f, 24f));
                 bool background = (e.modifiers & (EventModifiers.Control | EventModifiers.Command)) != 0;
-                if (e.type == EventType.MouseDown && e.button == 2 && _canvas.Hover(row))
+                if (GUI.enabled && e.type == EventType.MouseDown && e.button == 2 && _canvas.Hover(row))
                 {
                     OpenInBackground(mod, (e.modifiers & EventModifiers.Shift) != 0);
                     e.Use();
@@ -187,7 +187,7 @@ namespace ConfigurationManager
             Box strip = layout.ModTabs;
             Event e = Event.current;
             float width = _workspace.Tabs.Count * (DocumentTabWidth + 6f);
-            if (e.type == EventType.ScrollWheel && _canvas.Hover(strip))
+            if (GUI.enabled && e.type == EventType.ScrollWheel && _canvas.Hover(strip))
             {
                 _workspace.StripScroll = RuneGeometry.Clamp(_workspace.StripScroll + (e.delta.y + e.delta.x) * 32f, 0f, Math.Max(0f, width - strip.W));
                 _workspaceDirty = true;
@@ -201,7 +201,7 @@ namespace ConfigurationManager
                 var box = new Box(strip.X + index * (DocumentTabWidth + 6f) - scroll, strip.Y, DocumentTabWidth, strip.H);
                 RunePaint.DocumentTab(_canvas, box, tab.Title, tab.Id == _workspace.ActiveId, Mod(tab.PluginGuid) == null);
                 if (_canvas.Button(new Box(box.Right - 31f, box.Y + 9f, 24f, 24f), "rune-tab-close-" + tab.Id, RuneText("Закрыть вкладку · Ctrl+W", "Close tab · Ctrl+W"))
-                    || e.type == EventType.MouseDown && e.button == 2 && _canvas.Hover(box))
+                    || GUI.enabled && e.type == EventType.MouseDown && e.button == 2 && _canvas.Hover(box))
                 {
                     _workspace.Close(tab.Id);
                     _workspaceDirty = true;
@@ -209,7 +209,7 @@ namespace ConfigurationManager
                     continue;
                 }
                 _canvas.BlockWindowDrag(box);
-                if (e.type == EventType.MouseDown && e.button == 0 && _canvas.Hover(box))
+                if (GUI.enabled && e.type == EventType.MouseDown && e.button == 0 && _canvas.Hover(box))
                 {
                     _workspace.Activate(tab.Id);
                     _draggedTab = tab.Id;
@@ -271,7 +271,7 @@ namespace ConfigurationManager
             var sections = Sections(mod, tab);
             float height = sections.Sum(g => RuneGeometry.SectionHeight + RuneGeometry.SectionGap + (Collapsed(tab, g.Key) ? 0f : g.Count() * rowHeight));
             // A clearly horizontal wheel swipe over the body goes back or forward once per gesture.
-            if (e.type == EventType.ScrollWheel && _canvas.Hover(body) && Math.Abs(e.delta.x) > Math.Abs(e.delta.y) * 2f)
+            if (GUI.enabled && e.type == EventType.ScrollWheel && _canvas.Hover(body) && Math.Abs(e.delta.x) > Math.Abs(e.delta.y) * 2f)
             {
                 int delta = _swipe.Feed(e.delta.x, e.delta.y, Time.time);
                 if (delta != 0) Go(delta);

@@ -105,9 +105,7 @@ namespace ConfigurationManager
             Vector2 desktop = e.mousePosition;
             if (e.type == EventType.KeyDown && e.keyCode == KeyCode.Escape)
             {
-                // The top panel closes first, then the window.
-                if (_modPickerOpen) _modPickerOpen = false;
-                else DisplayingWindow = false;
+                if (!CloseTopPanel()) DisplayingWindow = false;
                 e.Use();
                 return;
             }
@@ -124,14 +122,15 @@ namespace ConfigurationManager
             GUI.matrix = Matrix4x4.TRS(new Vector3(window.X, window.Y, 0f), Quaternion.identity, new Vector3(scale, scale, 1f));
             _canvas.BeginFrame();
             Vector2 pointer = e.mousePosition;
-            // A panel over the window takes the input; a press outside it closes it.
+            // A panel over the window takes the input; a press outside the mod picker closes it.
             if (_modPickerOpen && e.type == EventType.MouseDown && !ModPicker.Contains(pointer.x, pointer.y))
             {
                 _modPickerOpen = false;
                 e.Use();
             }
-            if (BrowseInput(e)) e.Use();
-            GUI.enabled = !_modPickerOpen;
+            bool panel = _helpOpen || _modPickerOpen;
+            if (!panel && BrowseInput(e)) e.Use();
+            GUI.enabled = !panel;
             DrawWindow(new RuneLayout(_workspace.SidebarCollapsed));
             GUI.enabled = true;
             if (_modPickerOpen)
@@ -139,6 +138,7 @@ namespace ConfigurationManager
                 _canvas.BlockWindowDrag(ModPicker);
                 DrawModPicker();
             }
+            if (_helpOpen) DrawHelp();
             // Controls drawn above took their presses; what is left is background.
             Vector2 local = e.mousePosition;
             if (e.rawType == EventType.MouseDown && (!RuneLayout.Header.Contains(local.x, local.y) || RuneLayout.HeaderCanDrag(local.x, local.y))
@@ -160,6 +160,7 @@ namespace ConfigurationManager
             RuneProfilePaint.Header(_canvas, null, false, Russian);
 
             if (_canvas.Button(RuneGeometry.Close, "rune-close", RuneText("Закрыть · Esc", "Close · Esc"))) DisplayingWindow = false;
+            if (_canvas.Button(RuneGeometry.Help, "rune-help")) _helpOpen = true;
             if (_canvas.Button(layout.Collapse, "rune-collapse", RuneText("Список модов", "Mod list")))
             {
                 _workspace.SidebarCollapsed = !_workspace.SidebarCollapsed;
@@ -176,6 +177,15 @@ namespace ConfigurationManager
                 if (link != null) Application.OpenURL(link);
             }
             DrawBrowser(layout);
+        }
+
+        /// <summary>Closes the topmost open panel, one line a panel from the top down; false when none is open.</summary>
+        private bool CloseTopPanel()
+        {
+            if (CloseHelp()) return true;
+            if (!_modPickerOpen) return false;
+            _modPickerOpen = false;
+            return true;
         }
 
         /// <summary>Moves the window with the pointer in screen pixels; the corner is saved on release.</summary>
