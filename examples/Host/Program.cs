@@ -17,17 +17,17 @@ for (int i = 0; i < args.Length; i++)
     else script = args[i];
 }
 gameDir ??= Path.Combine(Path.GetTempPath(), "huginsdesk-game-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-Console.Error.WriteLine("game folder: " + gameDir);
+System.Console.Error.WriteLine("game folder: " + gameDir);
 var game = new HostGame(gameDir, width, height);
-using TextReader input = script != null ? File.OpenText(script) : Console.In;
+using TextReader input = script != null ? File.OpenText(script) : System.Console.In;
 for (string line; (line = input.ReadLine()) != null;)
 {
     try
     {
-        foreach (string output in game.Run(line)) Console.WriteLine(output);
+        foreach (string output in game.Run(line)) System.Console.WriteLine(output);
     }
     catch (Exception ex) when (ex is FormatException || ex is IndexOutOfRangeException || ex is ArgumentException)
     {
-        Console.WriteLine("bad command: " + line + " (" + ex.Message + ")");
+        System.Console.WriteLine("bad command: " + line + " (" + ex.Message + ")");
     }
 }

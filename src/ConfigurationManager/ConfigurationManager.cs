@@ -16,7 +16,7 @@ namespace ConfigurationManager
     /// placed and scaled on screen, opened by its key and closed by its button, Esc or a press outside.
     /// </summary>
     [BepInPlugin(GUID, SoltafenBrand.Name, Version)]
-    public class ConfigurationManager : BaseUnityPlugin
+    public partial class ConfigurationManager : BaseUnityPlugin
     {
         public const string GUID = "soltafen.huginsdesk";
         public const string Version = "1.0.0";
@@ -82,6 +82,7 @@ namespace ConfigurationManager
             if (warning != null) ShowStatus(warning);
             _harmony = new Harmony(GUID);
             _harmony.CreateClassProcessor(typeof(GameInputBlock)).Patch();
+            _harmony.CreateClassProcessor(typeof(ConsoleOutputCapture)).Patch();
         }
 
         private void Update()
@@ -101,7 +102,7 @@ namespace ConfigurationManager
             Vector2 desktop = e.mousePosition;
             if (e.type == EventType.KeyDown && e.keyCode == KeyCode.Escape)
             {
-                DisplayingWindow = false;
+                if (!CloseConsole()) DisplayingWindow = false;
                 e.Use();
                 return;
             }
@@ -154,6 +155,7 @@ namespace ConfigurationManager
                 string link = SoltafenBrand.DiscordLink(SoltafenBrand.DiscordUrl);
                 if (link != null) Application.OpenURL(link);
             }
+            DrawConsole(layout);
         }
 
         /// <summary>Moves the window with the pointer in screen pixels; the corner is saved on release.</summary>

@@ -21,7 +21,7 @@ namespace RuneConfig.Presentation
             command=(command??"").Trim(); if(command.Length==0) return;
             // Repeats are moved to the end instead of stored twice; entries are cut to 2048
             // characters.
-            history.RemoveAll(x=>x==command); history.Add(command.Length>2048?command.Substring(0,2048):command);
+            if(command.Length>2048) command=command.Substring(0,2048); history.RemoveAll(x=>x==command); history.Add(command);
             // Only the newest 100 commands are kept.
             if(history.Count>100) history.RemoveRange(0,history.Count-100);
         }
