@@ -149,7 +149,8 @@ namespace ConfigurationManager
             RunePaint.Heading(_canvas, tab.Title, shown == null ? RuneText("Мод не загружен", "Mod not loaded") : "v" + shown.Version, layout);
             if (shown == null) return;
             DrawSections(layout, tab, shown);
-            DrawBody(layout, tab, shown);
+            // The console, when open, takes the body's place.
+            if (!_workspace.ConsoleOpen) DrawBody(layout, tab, shown);
         }
 
         private void DrawModList(RuneLayout layout, RuneModTab tab)

@@ -25,6 +25,8 @@ namespace ConfigurationManager
         private readonly RuneUnityCanvas _canvas = new RuneUnityCanvas();
         private readonly RuneCloseClickGuard _guard = new RuneCloseClickGuard();
         private readonly RuneWindowDrag _drag = new RuneWindowDrag();
+        /// <summary>Every write to a setting, from any control, for undo and redo.</summary>
+        private readonly RuneEditHistory<SettingEntryBase> _history = new RuneEditHistory<SettingEntryBase>();
         private ConfigEntry<KeyboardShortcut> _toggleKey;
         private ConfigEntry<bool> _lockControls;
         private ConfigEntry<string> _language;
@@ -85,6 +87,7 @@ namespace ConfigurationManager
             if (warning != null) ShowStatus(warning);
             _harmony = new Harmony(GUID);
             _harmony.CreateClassProcessor(typeof(GameInputBlock)).Patch();
+            _harmony.CreateClassProcessor(typeof(ConsoleOutputCapture)).Patch();
         }
 
         private void Update()
@@ -177,13 +180,14 @@ namespace ConfigurationManager
                 if (link != null) Application.OpenURL(link);
             }
             DrawBrowser(layout);
+            DrawConsole(layout);
         }
 
         /// <summary>Closes the topmost open panel, one line a panel from the top down; false when none is open.</summary>
         private bool CloseTopPanel()
         {
             if (CloseHelp()) return true;
-            if (!_modPickerOpen) return false;
+            if (!_modPickerOpen) return CloseConsole();
             _modPickerOpen = false;
             return true;
         }
