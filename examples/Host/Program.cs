@@ -31,3 +31,5 @@ for (string line; (line = input.ReadLine()) != null;)
         System.Console.WriteLine("bad command: " + line + " (" + ex.Message + ")");
     }
 }
+// The game quits: its objects are destroyed.
+UnityEngine.FrameDriver.Reset();

@@ -69,9 +69,13 @@ namespace ConfigurationManager
             setting is ConfigSettingEntry config ? config.Entry.GetSerializedValue() : Convert.ToString(setting.Get(), CultureInfo.InvariantCulture);
 
         /// <summary>The shown mod's settings by section, limited to the page's section and search.</summary>
-        private static List<IGrouping<string, SettingEntryBase>> Sections(ModEntry mod, RuneTabPage page)
+        private List<IGrouping<string, SettingEntryBase>> Sections(ModEntry mod, RuneTabPage page)
         {
             string search = page.Search.Trim();
+            // Filter 1 is the favourites page: the starred settings of every mod, by mod.
+            if (page.Filter == 1)
+                return _mods.SelectMany(m => m.Settings.Where(s => _favoriteIds.Contains(Identity(s))))
+                    .GroupBy(s => Mod(s.PluginInfo.GUID).Title).ToList();
             return mod.Settings
                 .Where(s => page.Category == null || Section(s) == page.Category)
                 .Where(s => search.Length == 0 || new[] { s.DispName, Section(s), s.Description, ValueText(s) }
@@ -80,11 +84,11 @@ namespace ConfigurationManager
         }
 
         /// <summary>Navigates the active tab, or opens the first tab.</summary>
-        private void ShowMod(ModEntry mod, string category = null)
+        private void ShowMod(ModEntry mod, string category = null, int filter = 0, string title = null)
         {
-            RuneModTab tab = _workspace.Active;
-            if (tab == null) _workspace.Open(mod.Guid, mod.Title)?.Remember();
-            else tab.Navigate(mod.Guid, mod.Title, category);
+            RuneModTab tab = _workspace.Active ?? _workspace.Open(mod.Guid, mod.Title);
+            if (tab.History.Count == 0 && tab.PluginGuid == mod.Guid && filter == 0) tab.Remember();
+            else tab.Navigate(mod.Guid, title ?? mod.Title, category, filter);
             _workspaceDirty = true;
         }
 
@@ -146,9 +150,9 @@ namespace ConfigurationManager
                 if (search != tab.Search) { tab.Search = search; _workspaceDirty = true; }
             }
             if (tab == null) return;
-            RunePaint.Heading(_canvas, tab.Title, shown == null ? RuneText("Мод не загружен", "Mod not loaded") : "v" + shown.Version, layout);
+            RunePaint.Heading(_canvas, tab.Title, shown == null ? RuneText("Мод не загружен", "Mod not loaded") : tab.Filter == 1 ? "" : "v" + shown.Version, layout);
             if (shown == null) return;
-            DrawSections(layout, tab, shown);
+            if (tab.Filter != 1) DrawSections(layout, tab, shown);
             // The console, when open, takes the body's place.
             if (!_workspace.ConsoleOpen) DrawBody(layout, tab, shown);
         }
@@ -156,15 +160,19 @@ namespace ConfigurationManager
         private void DrawModList(RuneLayout layout, RuneModTab tab)
         {
             Box list = layout.Mods;
-            float scroll = _canvas.Scroll(list, tab?.SidebarScrollY ?? _sidebarScrollY, _mods.Count * ModRowHeight, "rune-mods");
+            float scroll = _canvas.Scroll(list, tab?.SidebarScrollY ?? _sidebarScrollY, (_mods.Count + 1) * ModRowHeight, "rune-mods");
             if (tab != null && scroll != tab.SidebarScrollY) { tab.SidebarScrollY = scroll; _workspaceDirty = true; }
             _sidebarScrollY = scroll;
             Event e = Event.current;
             _canvas.PushClip(list);
+            var favorites = new Box(list.X, list.Y - scroll, list.W, ModRowHeight);
+            RunePaint.Navigation(_canvas, favorites, layout.Collapsed ? null : RuneText("Избранное", "Favourites"), "star", tab != null && tab.Filter == 1);
+            if (_canvas.Button(favorites, "rune-favorites", layout.Collapsed ? RuneText("Избранное", "Favourites") : null) && Mod(GUID) != null)
+                ShowMod(Mod(GUID), null, 1, RuneText("Избранное", "Favourites"));
             for (int i = 0; i < _mods.Count; i++)
             {
                 ModEntry mod = _mods[i];
-                var row = new Box(list.X, list.Y + i * ModRowHeight - scroll, list.W, ModRowHeight);
+                var row = new Box(list.X, list.Y + (i + 1) * ModRowHeight - scroll, list.W, ModRowHeight);
                 // Only the icons fit while the column is collapsed.
                 RunePaint.Navigation(_canvas, row, layout.Collapsed ? null : mod.Title, mod.Icon ? null : "all-mods", tab != null && tab.PluginGuid == mod.Guid);
                 if (mod.Icon) _canvas.Texture(mod.Icon, new Box(row.X + 14f, row.Y + 9f, 24f, 24f));
@@ -310,7 +318,7 @@ namespace ConfigurationManager
         {
             bool compact = _compactRows.Value;
             RunePaint.Row(_canvas, row, setting.DispName, setting.Description, compact, _canvas.Hover(row));
-            _canvas.Text(ValueText(setting), new Box(1090f, row.Y + (compact ? 12f : 20f), 210f, 26f), 16, RunePaint.TextColor);
+            DrawControl(row, setting);
         }
 
         /// <summary>The new tab's mod picker: a filter field over the mod names; a pick opens and activates that mod's tab.</summary>

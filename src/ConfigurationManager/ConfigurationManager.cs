@@ -81,6 +81,7 @@ namespace ConfigurationManager
                 new ConfigDescription("Transparency of the window's background, in percent.", new AcceptableValueRange<float>(0f, RuneOpacity.MaxTransparency)));
             _windowPosition = Config.Bind("Window", "Position", new Vector2(-1f, -1f), "Top-left corner of the window in screen pixels; negative centres it.");
             _compactRows = Config.Bind("Window", "Compact rows", false, "Lower setting rows without descriptions.");
+            BindFavorites();
             _opacity = new RuneOpacityState(_transparency.Value);
             _position = _windowPosition.Value;
             _workspace = RuneWorkspaceStore.Load(WorkspacePath, out string warning);
@@ -124,15 +125,18 @@ namespace ConfigurationManager
 
             GUI.matrix = Matrix4x4.TRS(new Vector3(window.X, window.Y, 0f), Quaternion.identity, new Vector3(scale, scale, 1f));
             _canvas.BeginFrame();
+            // A text field's edit is committed once it has lost the focus.
+            if (_draftName != null && GUI.GetNameOfFocusedControl() != _draftName) CommitDraft();
             Vector2 pointer = e.mousePosition;
-            // A panel over the window takes the input; a press outside the mod picker closes it.
+            // A panel over the window takes the input; a press outside the mod picker or a popup closes it.
             if (_modPickerOpen && e.type == EventType.MouseDown && !ModPicker.Contains(pointer.x, pointer.y))
             {
                 _modPickerOpen = false;
                 e.Use();
             }
-            bool panel = _helpOpen || _modPickerOpen;
-            if (!panel && BrowseInput(e)) e.Use();
+            if (_popup.HasValue && e.type == EventType.MouseDown && !_popup.Value.Contains(pointer.x, pointer.y) && ClosePopup()) e.Use();
+            bool panel = _helpOpen || _modPickerOpen || _popup.HasValue;
+            if (CaptureKey(e) || !panel && (UndoKeys(e) || BrowseInput(e))) e.Use();
             GUI.enabled = !panel;
             DrawWindow(new RuneLayout(_workspace.SidebarCollapsed));
             GUI.enabled = true;
@@ -141,6 +145,7 @@ namespace ConfigurationManager
                 _canvas.BlockWindowDrag(ModPicker);
                 DrawModPicker();
             }
+            if (_popup.HasValue) DrawPopup();
             if (_helpOpen) DrawHelp();
             // Controls drawn above took their presses; what is left is background.
             Vector2 local = e.mousePosition;
@@ -186,7 +191,12 @@ namespace ConfigurationManager
         /// <summary>Closes the topmost open panel, one line a panel from the top down; false when none is open.</summary>
         private bool CloseTopPanel()
         {
-            if (CloseHelp()) return true;
+            if (CloseHelp() || ClosePopup()) return true;
+            if (_capture != null)
+            {
+                _capture = null;
+                return true;
+            }
             if (!_modPickerOpen) return CloseConsole();
             _modPickerOpen = false;
             return true;

@@ -145,7 +145,13 @@ namespace UnityEngine
             Seen.TryGetValue(hint, out int n);
             Seen[hint] = n + 1;
             int id = (int)((uint)(hint * 31 + n * 7919) & 0x7fffffff) | 1;
-            if (NextName != null) { Named[NextName] = id; NextName = null; }
+            if (NextName != null)
+            {
+                // An id names one control: the one that holds it in this pass.
+                foreach (string stale in Named.Where(n => n.Value == id).Select(n => n.Key).ToList()) Named.Remove(stale);
+                Named[NextName] = id;
+                NextName = null;
+            }
             if (PendingFocus != null && Named.TryGetValue(PendingFocus, out int focusId) && focusId == id) { keyboardControl = id; PendingFocus = null; }
             return id;
         }
