@@ -37,6 +37,9 @@ namespace Host
     {
         public const string Folder = "Muninn-RavenMaps-1.0.0";
         public const string Manifest = "{\"name\":\"RavenMaps\",\"version_number\":\"1.0.0\",\"website_url\":\"https://github.com/muninn/ravenmaps\",\"description\":\"Shared map pins.\"}";
+        /// <summary>The package site's record of this package (its manifest names no package page).</summary>
+        public const string Record = "{\"name\":\"RavenMaps\",\"namespace\":\"Muninn\",\"package_url\":\"https://thunderstore.io/c/valheim/p/Muninn/RavenMaps/\","
+            + "\"community_listings\":[{\"community\":\"valheim\"}],\"latest\":{\"website_url\":\"https://github.com/muninn/ravenmaps\"}}";
 
         private void Awake()
         {

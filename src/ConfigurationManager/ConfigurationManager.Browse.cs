@@ -148,6 +148,7 @@ namespace ConfigurationManager
             if (tab == null) return;
             RunePaint.Heading(_canvas, tab.Title, shown == null ? RuneText("Мод не загружен", "Mod not loaded") : "v" + shown.Version, layout);
             if (shown == null) return;
+            DrawSourceButton(shown.Metadata);
             DrawSections(layout, tab, shown);
             // The console, when open, takes the body's place.
             if (!_workspace.ConsoleOpen) DrawBody(layout, tab, shown);

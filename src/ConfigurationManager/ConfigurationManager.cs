@@ -81,6 +81,7 @@ namespace ConfigurationManager
                 new ConfigDescription("Transparency of the window's background, in percent.", new AcceptableValueRange<float>(0f, RuneOpacity.MaxTransparency)));
             _windowPosition = Config.Bind("Window", "Position", new Vector2(-1f, -1f), "Top-left corner of the window in screen pixels; negative centres it.");
             _compactRows = Config.Bind("Window", "Compact rows", false, "Lower setting rows without descriptions.");
+            BindModPages();
             _opacity = new RuneOpacityState(_transparency.Value);
             _position = _windowPosition.Value;
             _workspace = RuneWorkspaceStore.Load(WorkspacePath, out string warning);
@@ -95,6 +96,7 @@ namespace ConfigurationManager
             if (_guard.Button >= 0) _guard.Poll(Input.GetMouseButton(_guard.Button), Time.frameCount);
             if (_toggleKey.Value.IsDown()) DisplayingWindow = !DisplayingWindow;
             if (_workspaceDirty && !_canvas.IsCapturing) SaveWorkspace();
+            ApplyLookups();
         }
 
         private void OnGUI()
@@ -131,7 +133,8 @@ namespace ConfigurationManager
                 _modPickerOpen = false;
                 e.Use();
             }
-            bool panel = _helpOpen || _modPickerOpen;
+            SourceMenuPress(e, pointer);
+            bool panel = _helpOpen || _modPickerOpen || _sourceLinks != null;
             if (!panel && BrowseInput(e)) e.Use();
             GUI.enabled = !panel;
             DrawWindow(new RuneLayout(_workspace.SidebarCollapsed));
@@ -141,6 +144,7 @@ namespace ConfigurationManager
                 _canvas.BlockWindowDrag(ModPicker);
                 DrawModPicker();
             }
+            if (_sourceLinks != null) DrawSourceMenu();
             if (_helpOpen) DrawHelp();
             // Controls drawn above took their presses; what is left is background.
             Vector2 local = e.mousePosition;
@@ -187,6 +191,7 @@ namespace ConfigurationManager
         private bool CloseTopPanel()
         {
             if (CloseHelp()) return true;
+            if (CloseSourceMenu()) return true;
             if (!_modPickerOpen) return CloseConsole();
             _modPickerOpen = false;
             return true;
