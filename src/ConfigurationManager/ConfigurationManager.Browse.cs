@@ -152,7 +152,11 @@ namespace ConfigurationManager
             if (tab == null) return;
             RunePaint.Heading(_canvas, tab.Title, shown == null ? RuneText("Мод не загружен", "Mod not loaded") : tab.Filter == 1 ? "" : "v" + shown.Version, layout);
             if (shown == null) return;
-            if (tab.Filter != 1) DrawSections(layout, tab, shown);
+            if (tab.Filter != 1)
+            {
+                DrawSourceButton(shown.Metadata);
+                DrawSections(layout, tab, shown);
+            }
             // The console, when open, takes the body's place.
             if (!_workspace.ConsoleOpen) DrawBody(layout, tab, shown);
         }

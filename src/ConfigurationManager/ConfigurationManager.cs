@@ -82,6 +82,7 @@ namespace ConfigurationManager
             _windowPosition = Config.Bind("Window", "Position", new Vector2(-1f, -1f), "Top-left corner of the window in screen pixels; negative centres it.");
             _compactRows = Config.Bind("Window", "Compact rows", false, "Lower setting rows without descriptions.");
             BindFavorites();
+            BindModPages();
             _opacity = new RuneOpacityState(_transparency.Value);
             _position = _windowPosition.Value;
             _workspace = RuneWorkspaceStore.Load(WorkspacePath, out string warning);
@@ -96,6 +97,7 @@ namespace ConfigurationManager
             if (_guard.Button >= 0) _guard.Poll(Input.GetMouseButton(_guard.Button), Time.frameCount);
             if (_toggleKey.Value.IsDown()) DisplayingWindow = !DisplayingWindow;
             if (_workspaceDirty && !_canvas.IsCapturing) SaveWorkspace();
+            ApplyLookups();
         }
 
         private void OnGUI()
@@ -135,7 +137,8 @@ namespace ConfigurationManager
                 e.Use();
             }
             if (_popup.HasValue && e.type == EventType.MouseDown && !_popup.Value.Contains(pointer.x, pointer.y) && ClosePopup()) e.Use();
-            bool panel = _helpOpen || _modPickerOpen || _popup.HasValue;
+            SourceMenuPress(e, pointer);
+            bool panel = _helpOpen || _modPickerOpen || _popup.HasValue || _sourceLinks != null;
             if (CaptureKey(e) || !panel && (UndoKeys(e) || BrowseInput(e))) e.Use();
             GUI.enabled = !panel;
             DrawWindow(new RuneLayout(_workspace.SidebarCollapsed));
@@ -146,6 +149,7 @@ namespace ConfigurationManager
                 DrawModPicker();
             }
             if (_popup.HasValue) DrawPopup();
+            if (_sourceLinks != null) DrawSourceMenu();
             if (_helpOpen) DrawHelp();
             // Controls drawn above took their presses; what is left is background.
             Vector2 local = e.mousePosition;
@@ -191,7 +195,7 @@ namespace ConfigurationManager
         /// <summary>Closes the topmost open panel, one line a panel from the top down; false when none is open.</summary>
         private bool CloseTopPanel()
         {
-            if (CloseHelp() || ClosePopup()) return true;
+            if (CloseHelp() || ClosePopup() || CloseSourceMenu()) return true;
             if (_capture != null)
             {
                 _capture = null;
