@@ -51,7 +51,7 @@ namespace ConfigurationManager
             {
                 if (_displayingWindow == value) return;
                 _displayingWindow = value;
-                if (value) CollectSettings();
+                if (value) { CollectSettings(); BindProfiles(); }
                 else
                 {
                     _canvas.ReleaseInput();
@@ -85,6 +85,7 @@ namespace ConfigurationManager
             _position = _windowPosition.Value;
             _workspace = RuneWorkspaceStore.Load(WorkspacePath, out string warning);
             if (warning != null) ShowStatus(warning);
+            LoadProfiles();
             _harmony = new Harmony(GUID);
             _harmony.CreateClassProcessor(typeof(GameInputBlock)).Patch();
             _harmony.CreateClassProcessor(typeof(ConsoleOutputCapture)).Patch();
@@ -131,7 +132,7 @@ namespace ConfigurationManager
                 _modPickerOpen = false;
                 e.Use();
             }
-            bool panel = _helpOpen || _modPickerOpen;
+            bool panel = _helpOpen || _modPickerOpen || ProfilePanelOpen;
             if (!panel && BrowseInput(e)) e.Use();
             GUI.enabled = !panel;
             DrawWindow(new RuneLayout(_workspace.SidebarCollapsed));
@@ -141,6 +142,7 @@ namespace ConfigurationManager
                 _canvas.BlockWindowDrag(ModPicker);
                 DrawModPicker();
             }
+            DrawProfilePanels();
             if (_helpOpen) DrawHelp();
             // Controls drawn above took their presses; what is left is background.
             Vector2 local = e.mousePosition;
@@ -160,7 +162,7 @@ namespace ConfigurationManager
             RunePaint.Shell(_canvas, layout);
             GUI.color = tint;
             RunePaint.Chrome(_canvas, _language.Value, _lockControls.Value, _status, _opacity.Value, layout);
-            RuneProfilePaint.Header(_canvas, null, false, Russian);
+            DrawProfileHeader();
 
             if (_canvas.Button(RuneGeometry.Close, "rune-close", RuneText("Закрыть · Esc", "Close · Esc"))) DisplayingWindow = false;
             if (_canvas.Button(RuneGeometry.Help, "rune-help")) _helpOpen = true;
@@ -187,6 +189,7 @@ namespace ConfigurationManager
         private bool CloseTopPanel()
         {
             if (CloseHelp()) return true;
+            if (CloseProfilePanel()) return true;
             if (!_modPickerOpen) return CloseConsole();
             _modPickerOpen = false;
             return true;

@@ -97,6 +97,7 @@ namespace BepInEx.Configuration
         protected void OnSettingChanged(object sender)
         {
             SettingChanged?.Invoke(sender, EventArgs.Empty);
+            ConfigFile.OnSettingChanged(sender, this);
             if (ConfigFile.SaveOnConfigSet) ConfigFile.Save();
         }
     }
@@ -120,6 +121,12 @@ namespace BepInEx.Configuration
         public override object BoxedValue { get => Value; set => Value = (T)value; }
     }
 
+    public sealed class SettingChangedEventArgs : EventArgs
+    {
+        public SettingChangedEventArgs(ConfigEntryBase changedSetting) { ChangedSetting = changedSetting; }
+        public ConfigEntryBase ChangedSetting { get; }
+    }
+
     /// <summary>Settings of one .cfg file: read when created, written on every bind and change.</summary>
     public class ConfigFile : IEnumerable<KeyValuePair<ConfigDefinition, ConfigEntryBase>>
     {
@@ -137,6 +144,9 @@ namespace BepInEx.Configuration
         public IEnumerator<KeyValuePair<ConfigDefinition, ConfigEntryBase>> GetEnumerator() => _entries.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public bool SaveOnConfigSet { get; set; } = true;
+        /// <summary>Raised after any entry of this file changed.</summary>
+        public event EventHandler<SettingChangedEventArgs> SettingChanged;
+        internal void OnSettingChanged(object sender, ConfigEntryBase changedEntry) => SettingChanged?.Invoke(sender, new SettingChangedEventArgs(changedEntry));
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
             Bind(new ConfigDefinition(section, key), defaultValue, new ConfigDescription(description));
