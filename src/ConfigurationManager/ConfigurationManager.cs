@@ -51,7 +51,7 @@ namespace ConfigurationManager
             {
                 if (_displayingWindow == value) return;
                 _displayingWindow = value;
-                if (value) CollectSettings();
+                if (value) { CollectSettings(); BindProfiles(); }
                 else
                 {
                     _canvas.ReleaseInput();
@@ -87,6 +87,7 @@ namespace ConfigurationManager
             _position = _windowPosition.Value;
             _workspace = RuneWorkspaceStore.Load(WorkspacePath, out string warning);
             if (warning != null) ShowStatus(warning);
+            LoadProfiles();
             _harmony = new Harmony(GUID);
             _harmony.CreateClassProcessor(typeof(GameInputBlock)).Patch();
             _harmony.CreateClassProcessor(typeof(ConsoleOutputCapture)).Patch();
@@ -138,7 +139,7 @@ namespace ConfigurationManager
             }
             if (_popup.HasValue && e.type == EventType.MouseDown && !_popup.Value.Contains(pointer.x, pointer.y) && ClosePopup()) e.Use();
             SourceMenuPress(e, pointer);
-            bool panel = _helpOpen || _modPickerOpen || _popup.HasValue || _sourceLinks != null;
+            bool panel = _helpOpen || _modPickerOpen || _popup.HasValue || _sourceLinks != null || ProfilePanelOpen;
             if (CaptureKey(e) || !panel && (UndoKeys(e) || BrowseInput(e))) e.Use();
             GUI.enabled = !panel;
             DrawWindow(new RuneLayout(_workspace.SidebarCollapsed));
@@ -150,6 +151,7 @@ namespace ConfigurationManager
             }
             if (_popup.HasValue) DrawPopup();
             if (_sourceLinks != null) DrawSourceMenu();
+            DrawProfilePanels();
             if (_helpOpen) DrawHelp();
             // Controls drawn above took their presses; what is left is background.
             Vector2 local = e.mousePosition;
@@ -169,7 +171,7 @@ namespace ConfigurationManager
             RunePaint.Shell(_canvas, layout);
             GUI.color = tint;
             RunePaint.Chrome(_canvas, _language.Value, _lockControls.Value, _status, _opacity.Value, layout);
-            RuneProfilePaint.Header(_canvas, null, false, Russian);
+            DrawProfileHeader();
 
             if (_canvas.Button(RuneGeometry.Close, "rune-close", RuneText("Закрыть · Esc", "Close · Esc"))) DisplayingWindow = false;
             if (_canvas.Button(RuneGeometry.Help, "rune-help")) _helpOpen = true;
@@ -195,7 +197,7 @@ namespace ConfigurationManager
         /// <summary>Closes the topmost open panel, one line a panel from the top down; false when none is open.</summary>
         private bool CloseTopPanel()
         {
-            if (CloseHelp() || ClosePopup() || CloseSourceMenu()) return true;
+            if (CloseHelp() || ClosePopup() || CloseSourceMenu() || CloseProfilePanel()) return true;
             if (_capture != null)
             {
                 _capture = null;
