@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using BepInEx;
 using BepInEx.Bootstrap;
+using BepInEx.Configuration;
 using RuneConfig.Presentation;
 using UnityEngine;
 
@@ -65,8 +66,10 @@ namespace ConfigurationManager
 
         private static string Section(SettingEntryBase setting) => setting.Category ?? "";
 
-        private static string ValueText(SettingEntryBase setting) =>
-            setting is ConfigSettingEntry config ? config.Entry.GetSerializedValue() : Convert.ToString(setting.Get(), CultureInfo.InvariantCulture);
+        private static string ValueText(SettingEntryBase setting) => ValueText(setting, setting.Get());
+
+        private static string ValueText(SettingEntryBase setting, object value) =>
+            setting is ConfigSettingEntry ? TomlTypeConverter.ConvertToString(value, setting.SettingType) : Convert.ToString(value, CultureInfo.InvariantCulture);
 
         /// <summary>The shown mod's settings by section, limited to the page's section and search.</summary>
         private List<IGrouping<string, SettingEntryBase>> Sections(ModEntry mod, RuneTabPage page)

@@ -19,7 +19,11 @@ namespace ConfigurationManager
         // The focused text field's uncommitted text, committed on Enter or when the field loses focus.
         private string _draftName, _draftText, _draftOriginal;
         private Func<string, bool> _draftCommit;
-        private SettingEntryBase _popupSetting, _capture;
+        private SettingEntryBase _popupSetting;
+        // The dropdown's value and where its pick goes; the shortcut control that waits for a key.
+        private object _popupValue;
+        private Action<object> _popupWrite, _capture;
+        private string _captureId;
         private bool _popupInfo;
         private Box? _popup;
         private float _infoScroll;
@@ -62,82 +66,16 @@ namespace ConfigurationManager
             return text;
         }
 
-        /// <summary>The row's control by the setting's type, then its actions.</summary>
+        /// <summary>The row's control, then its actions.</summary>
         private void DrawControl(Box row, SettingEntryBase setting)
         {
             float y = row.Y;
             string id = Identity(setting);
             bool locked = Locked(setting), compact = _compactRows.Value;
-            Type type = setting.SettingType;
-            object value = setting.Get();
-            AcceptableValueBase acceptable = Acceptable(setting);
             Box control = RuneGeometry.Control(compact ? y - 10f : y);
             bool enabled = GUI.enabled;
             GUI.enabled = enabled && !locked;
-            if (type == typeof(bool))
-            {
-                RunePaint.Toggle(_canvas, control, (bool)value, locked, _language.Value);
-                if (_canvas.Button(control, "RuneToggle:" + id)) { _history.BeginGesture(); Write(setting, !(bool)value); }
-            }
-            // Enums count as numbers by their type code, so they are told apart first.
-            else if (type.IsEnum || acceptable != null && !acceptable.GetType().Name.StartsWith("AcceptableValueRange"))
-            {
-                RunePaint.Field(_canvas, control, Convert.ToString(value, CultureInfo.InvariantCulture), true);
-                if (_canvas.Button(control, "RuneChoice:" + id)) OpenPopup(setting, false, new Box(control.X, control.Bottom + 4f, control.W, 0f));
-            }
-            else if (RuneValueParser.IsNumber(type) && acceptable != null && acceptable.GetType().Name.StartsWith("AcceptableValueRange"))
-            {
-                double min = Convert.ToDouble(Member(acceptable, "MinValue")), max = Convert.ToDouble(Member(acceptable, "MaxValue"));
-                Box range = RuneGeometry.Range(compact ? y - 10f : y);
-                Event e = Event.current;
-                // One press of the slider, however far it is dragged, is one undo step.
-                if (GUI.enabled && e.type == EventType.MouseDown && e.button == 0 && _canvas.Hover(range)) _history.BeginGesture();
-                float position = (float)((Convert.ToDouble(value) - min) / (max - min));
-                float moved = _canvas.Slider(range, "RuneSlider:" + id, position);
-                RunePaint.Slider(_canvas, range, moved);
-                if (moved != position)
-                {
-                    double number = min + moved * (max - min);
-                    if (type != typeof(float) && type != typeof(double) && type != typeof(decimal)) number = Math.Round(number);
-                    Write(setting, Convert.ChangeType(number, type, CultureInfo.InvariantCulture));
-                }
-                TextControl(new Box(range.Right + 10f, control.Y, control.Right - range.Right - 10f, control.H), "RuneValue:" + id, ValueText(setting), text => Parse(setting, text));
-            }
-            else if (RuneValueParser.IsNumber(type))
-                TextControl(control, "RuneValue:" + id, ValueText(setting), text => Parse(setting, text));
-            else if (type == typeof(Color))
-                TextControl(control, "RuneHex:" + id, "#" + ColorUtility.ToHtmlStringRGBA((Color)value), text =>
-                {
-                    if (!ColorUtility.TryParseHtmlString(text.Trim(), out Color color)) return false;
-                    Write(setting, color);
-                    return true;
-                });
-            else if (type.Namespace == "UnityEngine" && type.Name.StartsWith("Vector"))
-            {
-                FieldInfo[] axes = Axes.Select(type.GetField).Where(f => f != null).ToArray();
-                float width = (control.W - 6f * (axes.Length - 1)) / axes.Length;
-                for (int i = 0; i < axes.Length; i++)
-                {
-                    FieldInfo axis = axes[i];
-                    TextControl(new Box(control.X + i * (width + 6f), control.Y, width, control.H), "RuneVector:" + axis.Name + ":" + id,
-                        Convert.ToString(axis.GetValue(value), CultureInfo.InvariantCulture), text =>
-                        {
-                            if (!RuneValueParser.TryParse(text, typeof(float), out object number)) return false;
-                            object vector = setting.Get();
-                            axis.SetValue(vector, number);
-                            Write(setting, vector);
-                            return true;
-                        });
-                }
-            }
-            else if (type == typeof(KeyboardShortcut))
-            {
-                RunePaint.Field(_canvas, control, _capture == setting ? RuneText("Нажмите клавишу · Esc", "Press a key · Esc") : ValueText(setting), false, true);
-                if (_canvas.Button(control, "RuneKey:" + id)) _capture = setting;
-            }
-            else if (type == typeof(string))
-                TextControl(control, "RuneDraft:" + id, (string)value, text => Parse(setting, text));
-            else _canvas.Text(ValueText(setting), new Box(control.X, control.Y + 7f, control.W, 26f), 16, RunePaint.TextColor);
+            DrawValue(setting, setting.Get(), control, RuneGeometry.Range(compact ? y - 10f : y), id, value => Write(setting, value));
             GUI.enabled = enabled;
 
             bool favorite = _favoriteIds.Contains(id), hovered = _canvas.Hover(row);
@@ -156,10 +94,84 @@ namespace ConfigurationManager
             }
         }
 
-        private bool Parse(SettingEntryBase setting, string text)
+        /// <summary>The control by the setting's type, showing value; every change goes to write.</summary>
+        private void DrawValue(SettingEntryBase setting, object value, Box control, Box range, string id, Action<object> write)
+        {
+            Type type = setting.SettingType;
+            AcceptableValueBase acceptable = Acceptable(setting);
+            if (type == typeof(bool))
+            {
+                RunePaint.Toggle(_canvas, control, (bool)value, Locked(setting), _language.Value);
+                if (_canvas.Button(control, "RuneToggle:" + id)) { _history.BeginGesture(); write(!(bool)value); }
+            }
+            // Enums count as numbers by their type code, so they are told apart first.
+            else if (type.IsEnum || acceptable != null && !acceptable.GetType().Name.StartsWith("AcceptableValueRange"))
+            {
+                RunePaint.Field(_canvas, control, Convert.ToString(value, CultureInfo.InvariantCulture), true);
+                if (_canvas.Button(control, "RuneChoice:" + id)) OpenPopup(setting, false, new Box(control.X, control.Bottom + 4f, control.W, 0f), value, write);
+            }
+            else if (RuneValueParser.IsNumber(type) && acceptable != null && acceptable.GetType().Name.StartsWith("AcceptableValueRange"))
+            {
+                double min = Convert.ToDouble(Member(acceptable, "MinValue")), max = Convert.ToDouble(Member(acceptable, "MaxValue"));
+                Event e = Event.current;
+                // One press of the slider, however far it is dragged, is one undo step.
+                if (GUI.enabled && e.type == EventType.MouseDown && e.button == 0 && _canvas.Hover(range)) _history.BeginGesture();
+                float position = (float)((Convert.ToDouble(value) - min) / (max - min));
+                float moved = _canvas.Slider(range, "RuneSlider:" + id, position);
+                RunePaint.Slider(_canvas, range, moved);
+                if (moved != position)
+                {
+                    double number = min + moved * (max - min);
+                    if (type != typeof(float) && type != typeof(double) && type != typeof(decimal)) number = Math.Round(number);
+                    write(Convert.ChangeType(number, type, CultureInfo.InvariantCulture));
+                }
+                TextControl(new Box(range.Right + 10f, control.Y, control.Right - range.Right - 10f, control.H), "RuneValue:" + id, ValueText(setting, value), text => Parse(setting, text, write));
+            }
+            else if (RuneValueParser.IsNumber(type))
+                TextControl(control, "RuneValue:" + id, ValueText(setting, value), text => Parse(setting, text, write));
+            else if (type == typeof(Color))
+                TextControl(control, "RuneHex:" + id, "#" + ColorUtility.ToHtmlStringRGBA((Color)value), text =>
+                {
+                    if (!ColorUtility.TryParseHtmlString(text.Trim(), out Color color)) return false;
+                    write(color);
+                    return true;
+                });
+            else if (type.Namespace == "UnityEngine" && type.Name.StartsWith("Vector"))
+            {
+                FieldInfo[] axes = Axes.Select(type.GetField).Where(f => f != null).ToArray();
+                float width = (control.W - 6f * (axes.Length - 1)) / axes.Length;
+                for (int i = 0; i < axes.Length; i++)
+                {
+                    FieldInfo axis = axes[i];
+                    TextControl(new Box(control.X + i * (width + 6f), control.Y, width, control.H), "RuneVector:" + axis.Name + ":" + id,
+                        Convert.ToString(axis.GetValue(value), CultureInfo.InvariantCulture), text =>
+                        {
+                            if (!RuneValueParser.TryParse(text, typeof(float), out object number)) return false;
+                            object vector = value;
+                            axis.SetValue(vector, number);
+                            write(vector);
+                            return true;
+                        });
+                }
+            }
+            else if (type == typeof(KeyboardShortcut))
+            {
+                RunePaint.Field(_canvas, control, _captureId == id ? RuneText("Нажмите клавишу · Esc", "Press a key · Esc") : ValueText(setting, value), false, true);
+                if (_canvas.Button(control, "RuneKey:" + id))
+                {
+                    _captureId = id;
+                    _capture = write;
+                }
+            }
+            else if (type == typeof(string))
+                TextControl(control, "RuneDraft:" + id, (string)value, text => Parse(setting, text, write));
+            else _canvas.Text(ValueText(setting, value), new Box(control.X, control.Y + 7f, control.W, 26f), 16, RunePaint.TextColor);
+        }
+
+        private static bool Parse(SettingEntryBase setting, string text, Action<object> write)
         {
             if (!RuneValueParser.TryParse(text, setting.SettingType, out object value)) return false;
-            Write(setting, value);
+            write(value);
             return true;
         }
 
@@ -201,8 +213,10 @@ namespace ConfigurationManager
             if (!commit(text)) _status = RuneText("Значение «" + text + "» не принято; прежнее сохранено.", "The entry \"" + text + "\" was refused; the value is kept.");
         }
 
-        private void OpenPopup(SettingEntryBase setting, bool info, Box anchor)
+        private void OpenPopup(SettingEntryBase setting, bool info, Box anchor, object value = null, Action<object> write = null)
         {
+            _popupValue = value;
+            _popupWrite = write;
             _popupSetting = setting;
             _popupInfo = info;
             _infoScroll = 0f;
@@ -247,7 +261,7 @@ namespace ConfigurationManager
                 return;
             }
             RunePaint.Popup(_canvas, box, null);
-            object value = setting.Get();
+            object value = _popupValue;
             bool flags = setting.SettingType.IsEnum && setting.SettingType.IsDefined(typeof(FlagsAttribute), false);
             var choices = Choices(setting);
             for (int i = 0; i < choices.Count; i++)
@@ -260,12 +274,9 @@ namespace ConfigurationManager
                 if (!_canvas.Button(item, "RuneChoice:" + i)) continue;
                 _history.BeginGesture();
                 // A flag's check toggles its bits; any other pick sets the value and closes the list.
-                if (flags) Write(setting, Enum.ToObject(setting.SettingType, chosen ? bits & ~flag : bits | flag));
-                else
-                {
-                    Write(setting, choices[i]);
-                    ClosePopup();
-                }
+                _popupValue = flags ? Enum.ToObject(setting.SettingType, chosen ? bits & ~flag : bits | flag) : choices[i];
+                _popupWrite(_popupValue);
+                if (!flags) ClosePopup();
             }
         }
 
@@ -297,8 +308,9 @@ namespace ConfigurationManager
             if ((e.modifiers & EventModifiers.Command) != 0) modifiers.Add(KeyCode.LeftCommand);
             if (modifiers.Contains(e.keyCode) || e.keyCode == KeyCode.RightControl || e.keyCode == KeyCode.RightShift || e.keyCode == KeyCode.RightAlt) return true;
             _history.BeginGesture();
-            Write(_capture, new KeyboardShortcut(e.keyCode, modifiers.ToArray()));
+            _capture(new KeyboardShortcut(e.keyCode, modifiers.ToArray()));
             _capture = null;
+            _captureId = null;
             return true;
         }
 

@@ -201,6 +201,7 @@ namespace ConfigurationManager
             if (_capture != null)
             {
                 _capture = null;
+                _captureId = null;
                 return true;
             }
             if (!_modPickerOpen) return CloseConsole();
