@@ -11,24 +11,8 @@ using Xunit;
 namespace ConfigurationManager.Tests
 {
     /// <summary>Job 3: browsing the settings of every mod, and the tab and workspace rules it rests on.</summary>
-    public sealed class BrowseTests : IDisposable
+    public sealed class BrowseTests : HostTest
     {
-        private readonly string _game = Path.Combine(Path.GetTempPath(), "huginsdesk-test-" + Guid.NewGuid().ToString("N"));
-
-        public void Dispose()
-        {
-            FrameDriver.Reset();
-            if (Directory.Exists(_game)) Directory.Delete(_game, true);
-        }
-
-        private static List<string> Texts(HostGame game) => game.Run("screen").Select(line => line.Substring(line.IndexOf(' ') + 1)).ToList();
-
-        private static void Click(HostGame game, string text, string modifiers = "")
-        {
-            Rect at = FrameDriver.Texts.Last(t => t.Text == text).Rect;
-            game.Run(string.Format(CultureInfo.InvariantCulture, "click {0} {1} 0 {2}", at.x + 4, at.y + 8, modifiers));
-        }
-
         [Fact]
         public void ModsOpenInTabsWithSectionsSearchAndHistoryThatReturnAtTheNextStart()
         {

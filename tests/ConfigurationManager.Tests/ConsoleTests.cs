@@ -10,19 +10,9 @@ using Xunit;
 namespace ConfigurationManager.Tests
 {
     /// <summary>The game's console in the window, and the rules it rests on.</summary>
-    public sealed class ConsoleTests : IDisposable
+    public sealed class ConsoleTests : HostTest
     {
         private const string Shell = "Enter to run · Tab to complete · ↑↓ history";
-        private readonly string _game = Path.Combine(Path.GetTempPath(), "huginsdesk-test-" + Guid.NewGuid().ToString("N"));
-
-        public void Dispose()
-        {
-            FrameDriver.Reset();
-            Directory.Delete(_game, true);
-        }
-
-        private static List<string> Texts(HostGame game) => game.Run("screen").Select(line => line.Substring(line.IndexOf(' ') + 1)).ToList();
-
         [Fact]
         public void ConsoleCompletesRunsAndRecallsCommandsAcrossStarts()
         {

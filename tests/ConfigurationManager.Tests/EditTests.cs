@@ -11,18 +11,8 @@ using Xunit;
 namespace ConfigurationManager.Tests
 {
     /// <summary>Job 4: editing settings through their row's controls, and the rules every write rests on.</summary>
-    public sealed class EditTests : IDisposable
+    public sealed class EditTests : HostTest
     {
-        private readonly string _game = Path.Combine(Path.GetTempPath(), "huginsdesk-test-" + Guid.NewGuid().ToString("N"));
-
-        public void Dispose()
-        {
-            FrameDriver.Reset();
-            if (Directory.Exists(_game)) Directory.Delete(_game, true);
-        }
-
-        private static List<string> Texts(HostGame game) => game.Run("screen").Select(line => line.Substring(line.IndexOf(' ') + 1)).ToList();
-
         /// <summary>Runs a command at a point of a row, dx design units right of its title's left edge.</summary>
         private static void AtRow(HostGame game, string command, string title, float dx, float dx2 = 0)
         {

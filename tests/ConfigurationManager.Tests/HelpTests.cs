@@ -9,20 +9,8 @@ using Xunit;
 namespace ConfigurationManager.Tests
 {
     /// <summary>The help guide, through the plug-in as the host example drives it.</summary>
-    public sealed class HelpTests : IDisposable
+    public sealed class HelpTests : HostTest
     {
-        private readonly string _game = Path.Combine(Path.GetTempPath(), "huginsdesk-test-" + Guid.NewGuid().ToString("N"));
-
-        public void Dispose()
-        {
-            FrameDriver.Reset();
-            Directory.Delete(_game, true);
-        }
-
-        private static List<string> Texts(HostGame game) => game.Run("screen").Select(line => line.Substring(line.IndexOf(' ') + 1)).ToList();
-
-        private static Rect Where(HostGame game, string text) => FrameDriver.Texts.First(t => t.Text == text).Rect;
-
         // The window is centred at screen (223, 75) with scale 1: design (x, y) is screen (x + 223, y + 75).
         [Fact]
         public void HelpOpensOverTheWindowScrollsItsTopicsAndClosesFirstOnEsc()

@@ -10,24 +10,8 @@ using Xunit;
 namespace ConfigurationManager.Tests
 {
     /// <summary>Job 9: mod pages, through the plug-in as the host example drives it, and the metadata rules they rest on.</summary>
-    public sealed class ModPageTests : IDisposable
+    public sealed class ModPageTests : HostTest
     {
-        private readonly string _game = Path.Combine(Path.GetTempPath(), "huginsdesk-test-" + Guid.NewGuid().ToString("N"));
-
-        public void Dispose()
-        {
-            FrameDriver.Reset();
-            if (Directory.Exists(_game)) Directory.Delete(_game, true);
-        }
-
-        private static List<string> Texts(HostGame game) => game.Run("screen").Select(line => line.Substring(line.IndexOf(' ') + 1)).ToList();
-
-        private static List<string> Click(HostGame game, string text)
-        {
-            Rect at = FrameDriver.Texts.Last(t => t.Text == text).Rect;
-            return game.Run(string.Format(CultureInfo.InvariantCulture, "click {0} {1}", at.x + 4, at.y + 8));
-        }
-
         /// <summary>The lookup runs in the background: frames pass until its status shows, for at most ten seconds.</summary>
         private static void Wait(HostGame game, string status)
         {

@@ -13,24 +13,8 @@ using Xunit;
 namespace ConfigurationManager.Tests
 {
     /// <summary>Job 6: profiles, and the engine, library and store rules they rest on.</summary>
-    public sealed class ProfileTests : IDisposable
+    public sealed class ProfileTests : HostTest
     {
-        private readonly string _game = Path.Combine(Path.GetTempPath(), "huginsdesk-test-" + Guid.NewGuid().ToString("N"));
-
-        public void Dispose()
-        {
-            FrameDriver.Reset();
-            if (Directory.Exists(_game)) Directory.Delete(_game, true);
-        }
-
-        private static List<string> Texts(HostGame game) => game.Run("screen").Select(line => line.Substring(line.IndexOf(' ') + 1)).ToList();
-
-        private static void Click(HostGame game, string text)
-        {
-            Rect at = FrameDriver.Texts.Last(t => t.Text == text).Rect;
-            game.Run(string.Format(CultureInfo.InvariantCulture, "click {0} {1}", at.x + 4, at.y + 8));
-        }
-
         private static void Create(HostGame game, string header, string name)
         {
             Texts(game);

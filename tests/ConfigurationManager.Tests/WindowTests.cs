@@ -13,20 +13,8 @@ using Xunit;
 namespace ConfigurationManager.Tests
 {
     /// <summary>The jobs, through the plug-in as the host example starts and drives it.</summary>
-    public sealed class WindowTests : IDisposable
+    public sealed class WindowTests : HostTest
     {
-        private readonly string _game = Path.Combine(Path.GetTempPath(), "huginsdesk-test-" + Guid.NewGuid().ToString("N"));
-
-        public void Dispose()
-        {
-            FrameDriver.Reset();
-            Directory.Delete(_game, true);
-        }
-
-        private static List<string> Texts(HostGame game) => game.Run("screen").Select(line => line.Substring(line.IndexOf(' ') + 1)).ToList();
-
-        private static Rect Where(HostGame game, string text) => FrameDriver.Texts.First(t => t.Text == text).Rect;
-
         [Fact]
         public void KeyShowsTheWindowAndEscHidesIt()
         {
