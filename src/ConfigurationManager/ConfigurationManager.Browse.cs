@@ -326,6 +326,7 @@ namespace ConfigurationManager
             bool compact = _compactRows.Value;
             RunePaint.Row(_canvas, row, setting.DispName, setting.Description, compact, _canvas.Hover(row));
             DrawControl(row, setting);
+            EditOnRightClick(row, setting);
         }
 
         /// <summary>The new tab's mod picker: a filter field over the mod names; a pick opens and activates that mod's tab.</summary>

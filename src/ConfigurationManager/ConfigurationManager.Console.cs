@@ -37,7 +37,7 @@ namespace ConfigurationManager
 
             RunePaint.ConsoleShell(_canvas, _language.Value, layout);
             List<RuneCommandHint> hints = ConsoleHints(_workspace.ConsoleDraft);
-            if (e.type == EventType.KeyDown && GUI.GetNameOfFocusedControl() == ConsoleField && ConsoleKey(e, hints))
+            if (GUI.enabled && e.type == EventType.KeyDown && GUI.GetNameOfFocusedControl() == ConsoleField && ConsoleKey(e, hints))
             {
                 e.Use();
                 _workspaceDirty = true;

@@ -63,7 +63,7 @@ namespace ConfigurationManager
 
         /// <summary>While true, the game's input reads nothing.</summary>
         internal static bool BlocksGameInput =>
-            _instance != null && (_instance._displayingWindow && _instance._lockControls.Value || _instance._guard.Blocks(Time.frameCount));
+            _instance != null && ((_instance._displayingWindow || _instance._spotOpen) && _instance._lockControls.Value || _instance._guard.Blocks(Time.frameCount));
 
         internal static string RuneText(string ru, string en) => _instance != null && _instance.Russian ? ru : en;
 
@@ -74,6 +74,7 @@ namespace ConfigurationManager
         {
             _instance = this;
             _toggleKey = Config.Bind("General", "Show config manager", new KeyboardShortcut(KeyCode.F1), "Opens and closes the window.");
+            _spotKey = Config.Bind("General", "Spotlight", new KeyboardShortcut(KeyCode.BackQuote), "Opens and closes the spotlight over the game: commands, settings and stat modifiers.");
             _lockControls = Config.Bind("General", "Lock character controls", true, "While the window is open, the game reads no input.");
             _language = Config.Bind("General", "Language", "en", new ConfigDescription("Language of the window.", new AcceptableValueList<string>("en", "ru")));
             _scale = Config.Bind("Window", "Scale", 1f, new ConfigDescription("Largest scale of the window; it is fitted to the screen.", new AcceptableValueRange<float>(0.5f, 2f)));
@@ -97,26 +98,30 @@ namespace ConfigurationManager
         {
             if (_guard.Button >= 0) _guard.Poll(Input.GetMouseButton(_guard.Button), Time.frameCount);
             if (_toggleKey.Value.IsDown()) DisplayingWindow = !DisplayingWindow;
+            if (_spotKey.Value.IsDown()) { if (_spotOpen) CloseSpotlight(); else OpenSpotlight(); }
             if (_workspaceDirty && !_canvas.IsCapturing) SaveWorkspace();
             ApplyLookups();
         }
 
         private void OnGUI()
         {
-            if (!DisplayingWindow) return;
+            if (!DisplayingWindow && !_spotOpen) return;
             if (RuneTheme.NeedsRebuild) BuildTheme();
             GUI.skin = RuneTheme.Skin;
             Event e = Event.current;
             float scale = RuneGeometry.Fit(Screen.width, Screen.height, _scale.Value);
             Box window = WindowBox(scale);
             Vector2 desktop = e.mousePosition;
+            // The spotlight is on top of the window, or shown alone.
+            if (SpotlightCloses(e)) return;
+            if (!DisplayingWindow) { DrawSpotlight(); return; }
             if (e.type == EventType.KeyDown && e.keyCode == KeyCode.Escape)
             {
                 if (!CloseTopPanel()) DisplayingWindow = false;
                 e.Use();
                 return;
             }
-            if (e.type == EventType.MouseDown && RuneOutsideClick.ShouldClose(desktop.x, desktop.y, e.button, GUIUtility.hotControl != 0, window, null, null))
+            if (e.type == EventType.MouseDown && RuneOutsideClick.ShouldClose(desktop.x, desktop.y, e.button, GUIUtility.hotControl != 0, window, null, _spotOpen ? SpotBox(out _) : (Box?)null))
             {
                 // The game must not see this button until it is released.
                 _guard.Begin(e.button, Time.frameCount);
@@ -137,9 +142,9 @@ namespace ConfigurationManager
                 _modPickerOpen = false;
                 e.Use();
             }
-            if (_popup.HasValue && e.type == EventType.MouseDown && !_popup.Value.Contains(pointer.x, pointer.y) && ClosePopup()) e.Use();
+            if (!_spotOpen && _popup.HasValue && e.type == EventType.MouseDown && !_popup.Value.Contains(pointer.x, pointer.y) && ClosePopup()) e.Use();
             SourceMenuPress(e, pointer);
-            bool panel = _helpOpen || _modPickerOpen || _popup.HasValue || _sourceLinks != null || ProfilePanelOpen;
+            bool panel = _spotOpen || _helpOpen || _modPickerOpen || _popup.HasValue || _sourceLinks != null || ProfilePanelOpen;
             if (CaptureKey(e) || !panel && (UndoKeys(e) || BrowseInput(e))) e.Use();
             GUI.enabled = !panel;
             DrawWindow(new RuneLayout(_workspace.SidebarCollapsed));
@@ -149,10 +154,11 @@ namespace ConfigurationManager
                 _canvas.BlockWindowDrag(ModPicker);
                 DrawModPicker();
             }
-            if (_popup.HasValue) DrawPopup();
+            if (!_spotOpen && _popup.HasValue) DrawPopup();
             if (_sourceLinks != null) DrawSourceMenu();
             DrawProfilePanels();
             if (_helpOpen) DrawHelp();
+            if (_spotOpen) DrawSpotlight();
             // Controls drawn above took their presses; what is left is background.
             Vector2 local = e.mousePosition;
             if (e.rawType == EventType.MouseDown && (!RuneLayout.Header.Contains(local.x, local.y) || RuneLayout.HeaderCanDrag(local.x, local.y))

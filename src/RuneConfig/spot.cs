@@ -103,11 +103,12 @@ namespace RuneConfig
                 if(e.AffixStat!=null)
                 {
                     if(!affix||e.AffixForms==null||!e.AffixForms.Contains(affixForm))continue;
-                    var s=Score(affixQuery,e); if(s==0)continue;
+                    var s=Score(affixQuery,e);
                     var lowered = affixQuery.ToLowerInvariant().Trim();
                     // Lets "hp" or any 2-letter or longer prefix of "health" favour maximum health
                     // over other stats that match.
                     if (e.Name=="maximum health" && (lowered=="hp" || (lowered.Length>=2 && "health".StartsWith(lowered, StringComparison.Ordinal)))) s += 400;
+                    if(s==0)continue;
                     // Undoes the scaling in Parse to get back the number typed: 0.1 Inc is shown
                     // as 10, 0.5 More as 1.5.
                     var specific = affixForm=="Inc" ? affixValue*100 : affixForm=="More" ? affixValue+1 : affixValue;

@@ -50,7 +50,7 @@ namespace ConfigurationManager.Tests
             game.Run("key ctrl+Tab");
             Assert.Contains("Zoom cooldown", Texts(game));
             Click(game, "Settings");
-            Assert.Contains("Compact rows", Texts(game));
+            Assert.Contains("Language", Texts(game));
             game.Run("key alt+LeftArrow");
             Assert.Contains("Zoom cooldown", Texts(game));
             game.Run("key ctrl+W");
