@@ -12,24 +12,8 @@ using Xunit;
 namespace ConfigurationManager.Tests
 {
     /// <summary>Job 7: the spotlight over the game, and the rules of its search, navigation and writes.</summary>
-    public sealed class SpotlightTests : IDisposable
+    public sealed class SpotlightTests : HostTest
     {
-        private readonly string _game = Path.Combine(Path.GetTempPath(), "huginsdesk-test-" + Guid.NewGuid().ToString("N"));
-
-        public void Dispose()
-        {
-            FrameDriver.Reset();
-            if (Directory.Exists(_game)) Directory.Delete(_game, true);
-        }
-
-        private static List<string> Texts(HostGame game) => game.Run("screen").Select(line => line.Substring(line.IndexOf(' ') + 1)).ToList();
-
-        private static void Click(HostGame game, string text)
-        {
-            Rect at = FrameDriver.Texts.Last(t => t.Text == text).Rect;
-            game.Run(string.Format(CultureInfo.InvariantCulture, "click {0} {1}", at.x + at.width / 2, at.y + at.height / 2));
-        }
-
         [Fact]
         public void SpotlightEditsASettingAndRunsCommandsWithTheWindowClosed()
         {
