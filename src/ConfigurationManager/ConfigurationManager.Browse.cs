@@ -181,9 +181,7 @@ namespace ConfigurationManager
                 ModEntry mod = _mods[i];
                 var row = new Box(list.X, list.Y + (i + 1) * ModRowHeight - scroll, list.W, ModRowHeight);
                 // Only the icons fit while the column is collapsed.
-                RunePaint.Navigation(_canvas, row, layout.Collapsed ? null : mod.Title, mod.Icon ? null : "all-mods", tab != null && tab.PluginGuid == mod.Guid);
-                if (mod.Icon) _canvas.Texture(mod.Icon, new Box(row.X + 14f, row.Y + 9f, 24f, 24f));
-                bool background = (e.modifiers & (EventModifiers.Control | EventModifiers.Command)) != 0;
+                ModNavigation(row, layout.Collapsed ? null : mod.Title, mod, tab != null && tab.PluginGuid == mod.Guid);
                 if (GUI.enabled && e.type == EventType.MouseDown && e.button == 2 && _canvas.Hover(row))
                 {
                     OpenInBackground(mod, (e.modifiers & EventModifiers.Shift) != 0);
@@ -191,11 +189,18 @@ namespace ConfigurationManager
                 }
                 else if (_canvas.Button(row, "rune-mod-" + mod.Guid, layout.Collapsed ? mod.Title : null))
                 {
-                    if (background) OpenInBackground(mod, (e.modifiers & EventModifiers.Shift) != 0);
+                    if ((e.modifiers & (EventModifiers.Control | EventModifiers.Command)) != 0) OpenInBackground(mod, (e.modifiers & EventModifiers.Shift) != 0);
                     else ShowMod(mod);
                 }
             }
             _canvas.PopClip();
+        }
+
+        /// <summary>A navigation row with the mod's package icon, or the generic one when it has none.</summary>
+        private void ModNavigation(Box row, string label, ModEntry mod, bool selected)
+        {
+            RunePaint.Navigation(_canvas, row, label, mod.Icon ? null : "all-mods", selected);
+            if (mod.Icon) _canvas.Texture(mod.Icon, new Box(row.X + 14f, row.Y + 9f, 24f, 24f));
         }
 
         private void DrawTabs(RuneLayout layout)
@@ -342,8 +347,7 @@ namespace ConfigurationManager
             foreach (ModEntry mod in _mods.Where(m => m.Title.IndexOf(_modPickerSearch.Trim(), StringComparison.OrdinalIgnoreCase) >= 0))
             {
                 var row = new Box(list.X, y, list.W, ModRowHeight);
-                RunePaint.Navigation(_canvas, row, mod.Title, mod.Icon ? null : "all-mods", false);
-                if (mod.Icon) _canvas.Texture(mod.Icon, new Box(row.X + 14f, row.Y + 9f, 24f, 24f));
+                ModNavigation(row, mod.Title, mod, false);
                 if (_canvas.Button(row, "rune-pick-" + mod.Guid))
                 {
                     _workspace.Open(mod.Guid, mod.Title)?.Remember();

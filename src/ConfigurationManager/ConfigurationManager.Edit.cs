@@ -51,6 +51,9 @@ namespace ConfigurationManager
 
         private static AcceptableValueBase Acceptable(SettingEntryBase setting) => (setting as ConfigSettingEntry)?.Entry.Description.AcceptableValues;
 
+        /// <summary>An AcceptableValueRange of any type; the other acceptable values are lists.</summary>
+        private static bool IsRange(AcceptableValueBase acceptable) => acceptable != null && acceptable.GetType().Name.StartsWith("AcceptableValueRange");
+
         private static object Member(object owner, string name) => owner.GetType().GetProperty(name).GetValue(owner, null);
 
         /// <summary>The default, and the range or the accepted values, as the info popup shows them.</summary>
@@ -58,7 +61,7 @@ namespace ConfigurationManager
         {
             string text = RuneText("По умолчанию: ", "Default: ") + Convert.ToString(setting.DefaultValue, CultureInfo.InvariantCulture);
             AcceptableValueBase acceptable = Acceptable(setting);
-            if (acceptable != null && acceptable.GetType().Name.StartsWith("AcceptableValueRange"))
+            if (IsRange(acceptable))
                 text += "\n" + RuneText("Диапазон: ", "Range: ") + Convert.ToString(Member(acceptable, "MinValue"), CultureInfo.InvariantCulture)
                     + " – " + Convert.ToString(Member(acceptable, "MaxValue"), CultureInfo.InvariantCulture);
             else if (acceptable != null)
@@ -105,12 +108,12 @@ namespace ConfigurationManager
                 if (_canvas.Button(control, "RuneToggle:" + id)) { _history.BeginGesture(); write(!(bool)value); }
             }
             // Enums count as numbers by their type code, so they are told apart first.
-            else if (type.IsEnum || acceptable != null && !acceptable.GetType().Name.StartsWith("AcceptableValueRange"))
+            else if (type.IsEnum || acceptable != null && !IsRange(acceptable))
             {
                 RunePaint.Field(_canvas, control, Convert.ToString(value, CultureInfo.InvariantCulture), true);
                 if (_canvas.Button(control, "RuneChoice:" + id)) OpenPopup(setting, false, new Box(control.X, control.Bottom + 4f, control.W, 0f), value, write);
             }
-            else if (RuneValueParser.IsNumber(type) && acceptable != null && acceptable.GetType().Name.StartsWith("AcceptableValueRange"))
+            else if (RuneValueParser.IsNumber(type) && IsRange(acceptable))
             {
                 double min = Convert.ToDouble(Member(acceptable, "MinValue")), max = Convert.ToDouble(Member(acceptable, "MaxValue"));
                 Event e = Event.current;
@@ -220,7 +223,8 @@ namespace ConfigurationManager
             _popupSetting = setting;
             _popupInfo = info;
             _infoScroll = 0f;
-            _popup = info ? RuneLayout.InfoPopup(anchor) : new Box(anchor.X, RuneGeometry.Clamp(anchor.Y, 98f, RuneGeometry.Height - 40f - Choices(setting).Count * 36f), anchor.W, 16f + Choices(setting).Count * 36f);
+            float height = info ? 0f : 16f + Choices(setting).Count * 36f;
+            _popup = info ? RuneLayout.InfoPopup(anchor) : new Box(anchor.X, RuneGeometry.Clamp(anchor.Y, 98f, RuneGeometry.Height - 24f - height), anchor.W, height);
         }
 
         private bool ClosePopup()
