@@ -241,7 +241,7 @@ namespace ConfigurationManager
             if (_draggedTab != null && e.type == EventType.MouseDrag)
             {
                 Vector2 pointer = e.mousePosition + new Vector2(strip.X, strip.Y);
-                _workspace.Move(_draggedTab, (int)Math.Floor((pointer.x - strip.X + scroll) / (DocumentTabWidth + 6f)));
+                if (_workspace.Move(_draggedTab, (int)Math.Floor((pointer.x - strip.X + scroll) / (DocumentTabWidth + 6f)))) _workspaceDirty = true;
                 e.Use();
             }
             else if (_draggedTab != null && e.type == EventType.MouseUp) _draggedTab = null;

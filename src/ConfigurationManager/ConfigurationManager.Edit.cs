@@ -190,7 +190,7 @@ namespace ConfigurationManager
                 e.Use();
             }
             RunePaint.Outline(_canvas, box);
-            string shown = _draftName == name ? _draftText : value;
+            string shown = _draftName == name ? _draftText : value ?? "";
             string edited = _canvas.Field(new Box(box.X + 10f, box.Y + (box.H - 23f) / 2f, box.W - 20f, 26f), name, shown);
             if (edited != shown || _draftName != name && GUI.GetNameOfFocusedControl() == name)
             {

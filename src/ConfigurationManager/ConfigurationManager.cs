@@ -86,6 +86,9 @@ namespace ConfigurationManager
             BindModPages();
             _opacity = new RuneOpacityState(_transparency.Value);
             _position = _windowPosition.Value;
+            // A write from the Settings page or an undo moves the window and its background too.
+            _transparency.SettingChanged += (sender, args) => _opacity.Reset(_transparency.Value);
+            _windowPosition.SettingChanged += (sender, args) => _position = _windowPosition.Value;
             _workspace = RuneWorkspaceStore.Load(WorkspacePath, out string warning);
             if (warning != null) ShowStatus(warning);
             LoadProfiles();

@@ -29,7 +29,7 @@ namespace RuneConfig
             query = m.Groups["query"].Value.Trim();
             return query.Length > 0;
         }
-        public static string EnglishName(string key) => Regex.Replace(Regex.Replace(Regex.Replace(key ?? "", @"^(More_?|Inc_?)", ""), @"(Pct|Flat)$", ""), @"([a-z0-9])([A-Z])", "$1 $2").Replace('_',' ').ToLowerInvariant().Replace("max ","maximum ");
+        public static string EnglishName(string key) => Regex.Replace(Regex.Replace(Regex.Replace(key ?? "", @"^(More_|Inc_)", ""), @"(Pct|Flat)$", ""), @"([a-z0-9])([A-Z])", "$1 $2").Replace('_',' ').ToLowerInvariant().Replace("max ","maximum ");
     }
     public sealed class RuneSpotEntry
     {

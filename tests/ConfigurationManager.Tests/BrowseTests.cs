@@ -45,13 +45,14 @@ namespace ConfigurationManager.Tests
             game.Run("click 600 120");
             game.Run("type repair");
             Assert.Equal(new[] { "Repair all", "Repair cost multiplier", "Repair stations" }, Texts(game).Where(t => t.StartsWith("Repair ")).OrderBy(t => t));
+            game.Run("drag 660 195 900 195");
 
             game = new HostGame(_game, 1920, 1080);
             game.Run("key F1");
             texts = Texts(game);
             Assert.Contains("repair", texts);
             Assert.Contains("Repair all", texts);
-            Assert.Equal(2, FrameDriver.Texts.Count(t => (t.Text == "Forge Tweaks" || t.Text == "Raven Maps") && t.Rect.y < 200));
+            Assert.Equal(new[] { "Raven Maps", "Forge Tweaks" }, FrameDriver.Texts.Where(t => (t.Text == "Forge Tweaks" || t.Text == "Raven Maps") && t.Rect.y < 200).OrderBy(t => t.Rect.x).Select(t => t.Text));
         }
 
         [Fact]

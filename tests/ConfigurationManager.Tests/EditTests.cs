@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using BepInEx;
 using Host;
 using RuneConfig.Presentation;
 using UnityEngine;
@@ -13,6 +15,9 @@ namespace ConfigurationManager.Tests
     /// <summary>Job 4: editing settings through their row's controls, and the rules every write rests on.</summary>
     public sealed class EditTests : HostTest
     {
+        [BepInPlugin("test.note", "Note Mod", "1.0.0")]
+        public class NoteMod : BaseUnityPlugin { [Description("Free text.")] public string Note { get; set; } }
+
         /// <summary>Runs a command at a point of a row, dx design units right of its title's left edge.</summary>
         private static void AtRow(HostGame game, string command, string title, float dx, float dx2 = 0)
         {
@@ -62,6 +67,13 @@ namespace ConfigurationManager.Tests
             AtRow(game, "click {0} {1}", "Favourites", 4);
             Assert.Contains("Repair cost multiplier", Texts(game));
             Assert.DoesNotContain("Stack size", Texts(game));
+            // A text property that holds null is shown empty, and drawing it writes nothing.
+            var note = new GameObject("Note Mod").AddComponent<NoteMod>();
+            game.Run("key F1");
+            game.Run("key F1");
+            AtRow(game, "click {0} {1}", "Note Mod", 4);
+            Assert.Contains("Free text.", Texts(game));
+            Assert.Null(note.Note);
         }
 
         [Fact]

@@ -86,6 +86,7 @@ namespace ConfigurationManager.Tests
             Assert.DoesNotContain(RuneSpotSearch.Find(catalog, "x2 speed"), h => h.Entry.AffixStat != null);
             Assert.DoesNotContain(RuneSpotSearch.Find(catalog, "5 health"), h => h.Entry.AffixStat != null);
             Assert.Equal("maximum health", RuneSpotAffix.EnglishName("Inc_MaxHealth"));
+            Assert.Equal("incoming damage", RuneSpotAffix.EnglishName("IncomingDamageFlat"));
         }
 
         [Theory]

@@ -85,6 +85,12 @@ namespace ConfigurationManager.Tests
             game.Run(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3}", title.x + 211, title.y + 2, title.x + 311, title.y + 52));
             Assert.Equal(title.x + 100, Where(game, "Hugin's Desk").x, 1);
             Assert.Equal(title.y + 50, Where(game, "Hugin's Desk").y, 1);
+            // A write from the setting's own row tints the window at once.
+            Click(game, "Settings");
+            Rect row = FrameDriver.Texts.Last(t => t.Text == "Transparency").Rect;
+            game.Run(string.Format(CultureInfo.InvariantCulture, "click {0} {1}", row.x + 711, row.y + 25));
+            foreach (string line in new[] { "key Backspace", "key Backspace", "type 30", "key Return" }) game.Run(line);
+            Assert.Contains("30%", Texts(game));
             Click(game, 236, 118);
             Assert.DoesNotContain("Mods", Texts(game));
             Click(game, 1039, 888);
