@@ -8,6 +8,7 @@ using System.Reflection;
 using BepInEx;
 using BepInEx.Bootstrap;
 using BepInEx.Configuration;
+using ConfigurationManager.Utilities;
 using RuneConfig.Presentation;
 using UnityEngine;
 
@@ -147,6 +148,8 @@ namespace ConfigurationManager
             DrawModList(layout, tab);
             DrawTabs(layout);
             DrawHistoryButtons(layout, tab);
+            // Back or Forward may have shown another mod's page, whose scroll must not be clamped to this mod's rows.
+            shown = tab == null ? null : Mod(tab.PluginGuid);
             if (tab != null)
             {
                 string search = _canvas.Field(RuneGeometry.SearchText, "searchBox", tab.Search, 17);
@@ -297,6 +300,8 @@ namespace ConfigurationManager
                 int delta = _swipe.Feed(e.delta.x, e.delta.y, Time.time);
                 if (delta != 0) Go(delta);
                 e.Use();
+                // The page it goes to is drawn from the next event, so its scroll is not clamped to this page's rows.
+                if (delta != 0) return;
             }
             float scroll = _canvas.Scroll(body, tab.ScrollY, height, "rune-body");
             if (scroll != tab.ScrollY) { tab.ScrollY = scroll; _workspaceDirty = true; }
@@ -337,6 +342,8 @@ namespace ConfigurationManager
         /// <summary>The new tab's mod picker: a filter field over the mod names; a pick opens and activates that mod's tab.</summary>
         private void DrawModPicker()
         {
+            // Tips of the disabled window under the picker are not shown.
+            GUITooltips.Clear();
             RunePaint.Popup(_canvas, ModPicker, RuneText("Открыть мод", "Open a mod"));
             var field = new Box(ModPicker.X + 24f, ModPicker.Y + 70f, ModPicker.W - 48f, 38f);
             RunePaint.Outline(_canvas, field);

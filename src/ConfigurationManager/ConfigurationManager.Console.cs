@@ -22,7 +22,7 @@ namespace ConfigurationManager
             Event e = Event.current;
             RunePaint.Navigation(_canvas, layout.ConsoleButton, layout.Collapsed ? null : RuneText("Консоль", "Console"), "console", _workspace.ConsoleOpen);
             bool toggle = _canvas.Button(layout.ConsoleButton, "rune-console", RuneText("Консоль · Ctrl+`", "Console · Ctrl+`"));
-            if (e.type == EventType.KeyDown && e.keyCode == KeyCode.BackQuote && (e.modifiers & (EventModifiers.Control | EventModifiers.Command)) != 0)
+            if (GUI.enabled && e.type == EventType.KeyDown && e.keyCode == KeyCode.BackQuote && (e.modifiers & (EventModifiers.Control | EventModifiers.Command)) != 0)
             {
                 toggle = true;
                 e.Use();

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using BepInEx.Configuration;
+using ConfigurationManager.Utilities;
 using Newtonsoft.Json;
 using RuneConfig.Presentation;
 using UnityEngine;
@@ -213,7 +214,12 @@ namespace ConfigurationManager
             _draftName = null;
             if (text == _draftOriginal) return;
             _history.BeginGesture();
-            if (!commit(text)) _status = RuneText("Значение «" + text + "» не принято; прежнее сохранено.", "The entry \"" + text + "\" was refused; the value is kept.");
+            if (!commit(text))
+            {
+                string refused = RuneText("Значение «" + text + "» не принято; прежнее сохранено.", "The entry \"" + text + "\" was refused; the value is kept.");
+                // The spotlight shows its own status line, not the window's.
+                if (_spotOpen) _spotStatus = refused; else _status = refused;
+            }
         }
 
         private void OpenPopup(SettingEntryBase setting, bool info, Box anchor, object value = null, Action<object> write = null)
@@ -224,7 +230,8 @@ namespace ConfigurationManager
             _popupInfo = info;
             _infoScroll = 0f;
             float height = info ? 0f : 16f + Choices(setting).Count * 36f;
-            _popup = info ? RuneLayout.InfoPopup(anchor) : new Box(anchor.X, RuneGeometry.Clamp(anchor.Y, 98f, RuneGeometry.Height - 24f - height), anchor.W, height);
+            // The list stays inside what it opened over: the spotlight's editor or the window.
+            _popup = info ? RuneLayout.InfoPopup(anchor) : new Box(anchor.X, RuneGeometry.Clamp(anchor.Y, 98f, (_spotOpen ? RuneSpotEditorPaint.Window.H : RuneGeometry.Height) - 24f - height), anchor.W, height);
         }
 
         private bool ClosePopup()
@@ -250,6 +257,8 @@ namespace ConfigurationManager
         {
             Box box = _popup.Value;
             SettingEntryBase setting = _popupSetting;
+            // Tips of the disabled window under the popup are not shown.
+            GUITooltips.Clear();
             _canvas.BlockWindowDrag(box);
             if (_popupInfo)
             {

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Net;
 using System.Threading;
 using BepInEx.Configuration;
+using ConfigurationManager.Utilities;
 using RuneConfig.Presentation;
 using UnityEngine;
 
@@ -137,6 +138,8 @@ namespace ConfigurationManager
         private void DrawSourceMenu()
         {
             Box menu = SourceMenu;
+            // Tips of the disabled window under the menu are not shown.
+            GUITooltips.Clear();
             _canvas.BlockWindowDrag(menu);
             RunePaint.Popup(_canvas, menu, RuneText("Найти мод", "Find the mod"));
             for (int i = 0; i < _sourceLinks.Count; i++)

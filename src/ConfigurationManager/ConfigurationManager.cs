@@ -55,7 +55,11 @@ namespace ConfigurationManager
                 else
                 {
                     _canvas.ReleaseInput();
+                    // A drag cut short by closing keeps the place it reached.
+                    if (_drag.Moved) _windowPosition.Value = _position;
                     _drag.End();
+                    _capture = null;
+                    _captureId = null;
                 }
                 DisplayingWindowChanged?.Invoke(this, new ValueChangedEventArgs<bool>(value));
             }
@@ -143,12 +147,13 @@ namespace ConfigurationManager
             if (_modPickerOpen && e.type == EventType.MouseDown && !ModPicker.Contains(pointer.x, pointer.y))
             {
                 _modPickerOpen = false;
+                GUI.FocusControl(null);
                 e.Use();
             }
             if (!_spotOpen && _popup.HasValue && e.type == EventType.MouseDown && !_popup.Value.Contains(pointer.x, pointer.y) && ClosePopup()) e.Use();
             SourceMenuPress(e, pointer);
             bool panel = _spotOpen || _helpOpen || _modPickerOpen || _popup.HasValue || _sourceLinks != null || ProfilePanelOpen;
-            if (CaptureKey(e) || !panel && (UndoKeys(e) || BrowseInput(e))) e.Use();
+            if (!panel && (CaptureKey(e) || UndoKeys(e) || BrowseInput(e))) e.Use();
             GUI.enabled = !panel;
             DrawWindow(new RuneLayout(_workspace.SidebarCollapsed));
             GUI.enabled = true;
@@ -215,6 +220,7 @@ namespace ConfigurationManager
             }
             if (!_modPickerOpen) return CloseConsole();
             _modPickerOpen = false;
+            GUI.FocusControl(null);
             return true;
         }
 

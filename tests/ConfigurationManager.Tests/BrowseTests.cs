@@ -21,6 +21,16 @@ namespace ConfigurationManager.Tests
             Assert.Contains("Hugin's Desk", Texts(game).Skip(1));
             Click(game, "Forge Tweaks");
             Assert.Contains("Items per stack.", Texts(game));
+            // Back by its button or by a sideways swipe shows the page where it was scrolled.
+            game.Run("wheel 1100 600 0 5");
+            float scrolled = Where(game, "Enabled").y;
+            Click(game, "Raven Maps");
+            game.Run("click 539 196");
+            Assert.Equal(scrolled, Where(game, "Enabled").y);
+            Click(game, "Raven Maps");
+            game.Run("wheel 1100 600 -20 0");
+            Assert.Equal(scrolled, Where(game, "Enabled").y);
+            game.Run("wheel 1100 600 0 -5");
             Click(game, "Mining");
             var texts = Texts(game);
             Assert.Contains("Ore dropped per rock.", texts);

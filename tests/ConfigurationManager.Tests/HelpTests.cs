@@ -40,8 +40,11 @@ namespace ConfigurationManager.Tests
             game.Run("wheel 1080 607 0 30");
             Assert.Equal(last.y, Where(game, "closing the window and restarting the game.").y);
 
+            // The console's key does not reach the window under the guide.
+            game.Run("key ctrl+BackQuote");
             game.Run("key Escape");
             texts = Texts(game);
+            Assert.DoesNotContain("Enter to run · Tab to complete · ↑↓ history", texts);
             Assert.Contains("Hugin's Desk", texts);
             Assert.Contains("Mods", texts);
             Assert.DoesNotContain("Got it", texts);

@@ -37,6 +37,9 @@ namespace ConfigurationManager.Tests
             Click(game, "Find the mod");
             var texts = Texts(game);
             foreach (string link in new[] { "Search thunderstore.io", "Search nexusmods.com", "Search hexium.gg", "Mod website" }) Assert.Contains(link, texts);
+            // The menu shows no tip of the row's info button under it.
+            game.Run("move 1545 395");
+            Assert.DoesNotContain("About this setting", Texts(game));
             // A press outside only closes it; Esc closes it before the window.
             Click(game, "Forge Tweaks");
             texts = Texts(game);

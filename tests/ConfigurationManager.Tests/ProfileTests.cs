@@ -59,6 +59,14 @@ namespace ConfigurationManager.Tests
             var texts = Texts(game);
             Assert.Contains("Easy", texts);
             Assert.DoesNotContain("Hard", texts);
+
+            // A key capture left waiting under the name form takes none of its keys.
+            Click(game, "Forge Tweaks");
+            Texts(game);
+            Click(game, "R + LeftControl");
+            Create(game, "Easy", "Keyed");
+            Assert.DoesNotContain("New profile", Texts(game));
+            Assert.Equal("R + LeftControl", Chainloader.PluginInfos["sample.forgetweaks"].Instance.Config.First(p => p.Key.Key == "Repair all").Value.GetSerializedValue());
         }
 
         private sealed class FakeSetting

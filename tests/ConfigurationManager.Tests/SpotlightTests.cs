@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using BepInEx;
 using Host;
 using RuneConfig;
 using RuneConfig.Presentation;
@@ -14,6 +15,13 @@ namespace ConfigurationManager.Tests
     /// <summary>Job 7: the spotlight over the game, and the rules of its search, navigation and writes.</summary>
     public sealed class SpotlightTests : HostTest
     {
+        [BepInPlugin("test.tier", "Tier Mod", "1.0.0")]
+        public class TierMod : BaseUnityPlugin
+        {
+            public enum Tier { Bronze, Iron, Silver, Black, Flametal, Legend }
+            private void Awake() => Config.Bind("General", "Tier", Tier.Bronze, "Forge tier.");
+        }
+
         [Fact]
         public void SpotlightEditsASettingAndRunsCommandsWithTheWindowClosed()
         {
@@ -26,6 +34,9 @@ namespace ConfigurationManager.Tests
             Assert.Contains("Crafting · 50", texts);
             game.Run("key Return");
             Assert.Contains("Forge Tweaks · Crafting", Texts(game));
+            Click(game, "50");
+            foreach (string line in new[] { "type x", "key Return" }) game.Run(line);
+            Assert.Contains("The entry \"50x\" was refused; the value is kept.", Texts(game));
             Click(game, "50");
             foreach (string line in new[] { "key Backspace", "key Backspace", "type 64" }) game.Run(line);
             Click(game, "Save");
@@ -43,6 +54,13 @@ namespace ConfigurationManager.Tests
             Assert.Contains("hd_pov_affix MaxHealth inc 10", Texts(game));
             game.Run("key Escape");
             Assert.Empty(Texts(game));
+            // A dropdown of six in the editor stays inside it, so its lowest item is chosen.
+            new GameObject("Tier Mod").AddComponent<TierMod>();
+            foreach (string line in new[] { "key BackQuote", "type tier", "key Return" }) game.Run(line);
+            Click(game, "Bronze");
+            Click(game, "Legend");
+            Click(game, "Save");
+            Assert.Contains("Applied: Tier = Legend", Texts(game));
         }
     }
 

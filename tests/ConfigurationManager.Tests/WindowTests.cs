@@ -29,6 +29,20 @@ namespace ConfigurationManager.Tests
             game.Run("key Escape");
             Assert.Empty(Texts(game));
             Assert.Equal(new[] { true, false }, shown);
+            // A key capture ends with the window: the key that opens it again is not taken.
+            game.Run("key F1");
+            Click(game, "Forge Tweaks");
+            Click(game, "R + LeftControl");
+            game.Run("click 1900 1060");
+            game.Run("key F1");
+            Assert.Contains("R + LeftControl", Texts(game));
+            // The mod picker shows no tip of the window under it, and Esc on it gives the keys back.
+            game.Run("key ctrl+T");
+            game.Run("move 1550 262");
+            Assert.DoesNotContain("Search the mod sites", Texts(game));
+            game.Run("key Escape");
+            game.Run("key ctrl+Z");
+            Assert.Contains("Nothing to undo.", Texts(game));
         }
 
         [Fact]
@@ -85,6 +99,9 @@ namespace ConfigurationManager.Tests
             game.Run(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3}", title.x + 211, title.y + 2, title.x + 311, title.y + 52));
             Assert.Equal(title.x + 100, Where(game, "Hugin's Desk").x, 1);
             Assert.Equal(title.y + 50, Where(game, "Hugin's Desk").y, 1);
+            // A drag cut short by Esc keeps the place it reached at the next start.
+            foreach (string line in new[] { "press {0} {1}", "move {2} {1}", "key Escape", "release {2} {1}", "key F1" })
+                game.Run(string.Format(CultureInfo.InvariantCulture, line, title.x + 311, title.y + 52, title.x + 331));
             // A write from the setting's own row tints the window at once.
             Click(game, "Settings");
             Rect row = FrameDriver.Texts.Last(t => t.Text == "Transparency").Rect;
@@ -102,7 +119,7 @@ namespace ConfigurationManager.Tests
             game = new HostGame(_game, 1920, 1080);
             game.Run("key F1");
             var texts = Texts(game);
-            Assert.Equal(title.x + 100, Where(game, "Hugin's Desk").x, 1);
+            Assert.Equal(title.x + 120, Where(game, "Hugin's Desk").x, 1);
             Assert.DoesNotContain("Mods", texts);
             Assert.Contains("41%", texts);
             Click(game, 1193, 888);
