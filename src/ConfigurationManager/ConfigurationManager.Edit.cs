@@ -319,7 +319,7 @@ namespace ConfigurationManager
             if ((e.modifiers & EventModifiers.Shift) != 0) modifiers.Add(KeyCode.LeftShift);
             if ((e.modifiers & EventModifiers.Alt) != 0) modifiers.Add(KeyCode.LeftAlt);
             if ((e.modifiers & EventModifiers.Command) != 0) modifiers.Add(KeyCode.LeftCommand);
-            if (modifiers.Contains(e.keyCode) || e.keyCode == KeyCode.RightControl || e.keyCode == KeyCode.RightShift || e.keyCode == KeyCode.RightAlt) return true;
+            if (modifiers.Contains(e.keyCode) || e.keyCode == KeyCode.RightControl || e.keyCode == KeyCode.RightShift || e.keyCode == KeyCode.RightAlt || e.keyCode == KeyCode.RightCommand) return true;
             _history.BeginGesture();
             _capture(new KeyboardShortcut(e.keyCode, modifiers.ToArray()));
             _capture = null;

@@ -56,14 +56,17 @@ namespace ConfigurationManager
         private void CloseSpotlight()
         {
             ClosePopup();
+            _canvas.ReleaseInput();
             _capture = null;
             _captureId = null;
             _spotOpen = false;
         }
 
-        /// <summary>Opens the editor on the setting as it is now; null goes back to the search.</summary>
+        /// <summary>Opens the editor on the setting as it is now; null goes back to the search. A key capture still waiting ends.</summary>
         private void EditInSpotlight(SettingEntryBase setting)
         {
+            _capture = null;
+            _captureId = null;
             _spotSetting = setting;
             _editorValue = setting?.Get();
             _editorShown = setting == null ? null : ValueText(setting);

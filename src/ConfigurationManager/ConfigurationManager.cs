@@ -55,8 +55,9 @@ namespace ConfigurationManager
                 else
                 {
                     _canvas.ReleaseInput();
-                    // A drag cut short by closing keeps the place it reached.
+                    // A drag cut short by closing keeps the place it reached, and a slider drag its value.
                     if (_drag.Moved) _windowPosition.Value = _position;
+                    _opacity.Commit(value => _transparency.Value = value);
                     _drag.End();
                     _capture = null;
                     _captureId = null;
@@ -173,6 +174,8 @@ namespace ConfigurationManager
                 && RuneWindowDrag.CanStart(local.x, local.y, e.button, true, e.type == EventType.Used, _canvas.IsCapturing, _canvas.PointerOverControl))
             {
                 _drag.Begin(window, desktop.x, desktop.y);
+                // A press on the background leaves the focused field, as a press that no control takes does.
+                GUI.FocusControl(null);
                 e.Use();
             }
             GUITooltips.DrawTooltip(RuneGeometry.Width, RuneGeometry.Height);

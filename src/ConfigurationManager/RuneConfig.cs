@@ -29,7 +29,8 @@ namespace ConfigurationManager
         private readonly Stack<Box> _clips = new Stack<Box>();
         private readonly Stack<Vector2> _origins = new Stack<Vector2>();
         private Vector2 _origin;
-        private int _captured;
+        private int _captured, _keys;
+        private string _keysName;
         internal bool IsEditingText { get; private set; }
         /// <summary>
         /// A control that took the pointer can lose it to another control; this is true only while
@@ -42,6 +43,8 @@ namespace ConfigurationManager
         {
             IsEditingText = false;
             PointerOverControl = false;
+            _keys = GUIUtility.keyboardControl;
+            _keysName = GUI.GetNameOfFocusedControl();
         }
 
         internal void BlockWindowDrag(Box rect)
@@ -293,6 +296,12 @@ namespace ConfigurationManager
             BlockWindowDrag(rect); GUI.SetNextControlName(name);
             var style = TextStyle(size, "#E6E6E6", "body", centered ? "center" : "left");
             string result = GUI.TextField(Local(rect), value ?? "", style);
+            // Rows scrolled in or out renumber the fields after them, so an id can move to another
+            // field: the keys stay with the field that had them when the pass began.
+            if (GUIUtility.keyboardControl == _keys && (GUI.GetNameOfFocusedControl() == name) != (name == _keysName))
+            {
+                if (name == _keysName) GUI.FocusControl(name); else GUIUtility.keyboardControl = _keys = 0;
+            }
             // The focus test relies on the name set just before the TextField, so names must be
             // unique among fields.
             if (GUI.GetNameOfFocusedControl() == name)

@@ -52,6 +52,19 @@ namespace ConfigurationManager.Tests
             Assert.DoesNotContain(Shell, texts);
             game.Run("key Escape");
             Assert.Empty(Texts(game));
+
+            // Over a page with fields the console takes the keys once opened, and gives them up when closed.
+            game.Run("key F1");
+            Click(game, "Forge Tweaks");
+            game.Run("key ctrl+BackQuote");
+            game.Run("type x");
+            Assert.Contains("drx", Texts(game));
+            game.Run("key ctrl+BackQuote");
+            game.Run("type 7");
+            Click(game, "Console");
+            game.Run("key Escape");
+            game.Run("type 8");
+            Assert.Contains("50", Texts(game));
         }
     }
 

@@ -61,6 +61,17 @@ namespace ConfigurationManager.Tests
             Click(game, "Legend");
             Click(game, "Save");
             Assert.Contains("Applied: Tier = Legend", Texts(game));
+            // A press cut short by Esc leaves no grab behind, so a press outside closes the reopened spotlight.
+            Rect save = Where(game, "Save");
+            string at = FormattableString.Invariant($"{save.x} {save.y}");
+            foreach (string line in new[] { "press " + at, "key Escape", "release " + at, "key BackQuote", "click 10 10" }) game.Run(line);
+            Assert.Empty(Texts(game));
+            // A key capture waiting in the window ends when the spotlight opens: Enter opens the hit.
+            game.Run("key F1");
+            Click(game, "Forge Tweaks");
+            Click(game, "R + LeftControl");
+            foreach (string line in new[] { "key BackQuote", "type stak", "key Return" }) game.Run(line);
+            Assert.Contains("Forge Tweaks · Crafting", Texts(game));
         }
     }
 

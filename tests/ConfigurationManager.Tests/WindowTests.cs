@@ -115,13 +115,17 @@ namespace ConfigurationManager.Tests
             game.Run("key RightArrow");
             Assert.Contains("41%", Texts(game));
             Assert.Contains("opened https://discord.gg/placeholder", Click(game, 1420, 889));
+            // A slider press cut short by Esc keeps its value at the next start too.
+            Rect at = Where(game, "Hugin's Desk");
+            foreach (string line in new[] { "press {0} {1}", "key Escape", "release {0} {1}" })
+                game.Run(string.Format(CultureInfo.InvariantCulture, line, at.x + 1010, at.y + 855));
 
             game = new HostGame(_game, 1920, 1080);
             game.Run("key F1");
             var texts = Texts(game);
             Assert.Equal(title.x + 120, Where(game, "Hugin's Desk").x, 1);
             Assert.DoesNotContain("Mods", texts);
-            Assert.Contains("41%", texts);
+            Assert.Contains("60%", texts);
             Click(game, 1193, 888);
             Assert.Contains("12%", Texts(game));
 
