@@ -57,6 +57,8 @@ namespace ConfigurationManager
         {
             ClosePopup();
             _canvas.ReleaseInput();
+            // Its fields are gone, so none of them keeps the keys: the console under it takes them again.
+            GUI.FocusControl(null);
             _capture = null;
             _captureId = null;
             _spotOpen = false;

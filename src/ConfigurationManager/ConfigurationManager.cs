@@ -55,10 +55,11 @@ namespace ConfigurationManager
                 else
                 {
                     _canvas.ReleaseInput();
-                    // A drag cut short by closing keeps the place it reached, and a slider drag its value.
+                    // A drag cut short by closing keeps the place it reached, and a slider drag its value; a tab drag ends.
                     if (_drag.Moved) _windowPosition.Value = _position;
                     _opacity.Commit(value => _transparency.Value = value);
                     _drag.End();
+                    _draggedTab = null;
                     _capture = null;
                     _captureId = null;
                 }
@@ -154,6 +155,8 @@ namespace ConfigurationManager
             if (!_spotOpen && _popup.HasValue && e.type == EventType.MouseDown && !_popup.Value.Contains(pointer.x, pointer.y) && ClosePopup()) e.Use();
             SourceMenuPress(e, pointer);
             bool panel = _spotOpen || _helpOpen || _modPickerOpen || _popup.HasValue || _sourceLinks != null || ProfilePanelOpen;
+            // A press on the window ends a waiting key capture, so a page that the press leaves gives no key to a row no longer shown.
+            if (!panel && e.type == EventType.MouseDown) { _capture = null; _captureId = null; }
             if (!panel && (CaptureKey(e) || UndoKeys(e) || BrowseInput(e))) e.Use();
             GUI.enabled = !panel;
             DrawWindow(new RuneLayout(_workspace.SidebarCollapsed));

@@ -295,7 +295,10 @@ namespace ConfigurationManager
         {
             BlockWindowDrag(rect); GUI.SetNextControlName(name);
             var style = TextStyle(size, "#E6E6E6", "body", centered ? "center" : "left");
+            int hot = GUIUtility.hotControl;
             string result = GUI.TextField(Local(rect), value ?? "", style);
+            // A press on the field takes the pointer until its release; the grab is this canvas's to release.
+            if (GUIUtility.hotControl != hot && GUIUtility.hotControl != 0) _captured = GUIUtility.hotControl;
             // Rows scrolled in or out renumber the fields after them, so an id can move to another
             // field: the keys stay with the field that had them when the pass began.
             if (GUIUtility.keyboardControl == _keys && (GUI.GetNameOfFocusedControl() == name) != (name == _keysName))

@@ -63,6 +63,9 @@ namespace ConfigurationManager.Tests
             Assert.Contains("repair", texts);
             Assert.Contains("Repair all", texts);
             Assert.Equal(new[] { "Raven Maps", "Forge Tweaks" }, FrameDriver.Texts.Where(t => (t.Text == "Forge Tweaks" || t.Text == "Raven Maps") && t.Rect.y < 200).OrderBy(t => t.Rect.x).Select(t => t.Text));
+            // A tab press cut short by F1 leaves no tab drag behind: a slider drag after reopening moves no tab.
+            foreach (string line in new[] { "press 700 200", "key F1", "release 700 200", "key F1", "drag 1227 463 1327 463" }) game.Run(line);
+            Assert.Equal(new[] { "Raven Maps", "Forge Tweaks" }, FrameDriver.Texts.Where(t => (t.Text == "Forge Tweaks" || t.Text == "Raven Maps") && t.Rect.y < 200).OrderBy(t => t.Rect.x).Select(t => t.Text));
         }
 
         [Fact]

@@ -65,6 +65,9 @@ namespace ConfigurationManager.Tests
             game.Run("key Escape");
             game.Run("type 8");
             Assert.Contains("50", Texts(game));
+            // The spotlight, closed over the console, gives the keys back to it.
+            foreach (string line in new[] { "key ctrl+BackQuote", "key BackQuote", "key BackQuote", "type q" }) game.Run(line);
+            Assert.Contains("drxq", Texts(game));
         }
     }
 

@@ -56,6 +56,12 @@ namespace ConfigurationManager.Tests
             AtRow(game, "click {0} {1}", "Repair all", 560);
             foreach (string line in new[] { "key RightCommand", "key Escape" }) game.Run(line);
             Assert.Equal("Repair all = R + LeftControl", Cfg("Repair all"));
+            // A press on another mod ends a waiting key capture: the next key is that page's.
+            AtRow(game, "click {0} {1}", "Repair all", 560);
+            Click(game, "Raven Maps");
+            game.Run("key ctrl+F");
+            Click(game, "Forge Tweaks");
+            Assert.Equal("Repair all = R + LeftControl", Cfg("Repair all"));
 
             AtRow(game, "drag {0} {1} {2} {1}", "Repair cost multiplier", 460, 560);
             Assert.NotEqual("Repair cost multiplier = 1", Cfg("Repair cost multiplier"));

@@ -43,6 +43,9 @@ namespace ConfigurationManager.Tests
             game.Run("key Escape");
             game.Run("key ctrl+Z");
             Assert.Contains("Nothing to undo.", Texts(game));
+            // A press on a field cut short by Esc leaves no grab behind: a press outside closes the reopened window.
+            foreach (string line in new[] { "press 600 120", "key Escape", "release 600 120", "key F1", "click 1900 1060" }) game.Run(line);
+            Assert.Empty(Texts(game));
         }
 
         [Fact]
