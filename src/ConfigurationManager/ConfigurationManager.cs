@@ -177,8 +177,6 @@ namespace ConfigurationManager
                 && RuneWindowDrag.CanStart(local.x, local.y, e.button, true, e.type == EventType.Used, _canvas.IsCapturing, _canvas.PointerOverControl))
             {
                 _drag.Begin(window, desktop.x, desktop.y);
-                // A press on the background leaves the focused field, as a press that no control takes does.
-                GUI.FocusControl(null);
                 e.Use();
             }
             GUITooltips.DrawTooltip(RuneGeometry.Width, RuneGeometry.Height);
@@ -241,6 +239,8 @@ namespace ConfigurationManager
             else if (e.type == EventType.MouseUp)
             {
                 if (_drag.Moved) _windowPosition.Value = _position;
+                // A press on the background that did not move the window leaves the focused field.
+                else GUI.FocusControl(null);
                 _drag.End();
                 e.Use();
             }

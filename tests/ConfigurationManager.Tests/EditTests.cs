@@ -48,11 +48,14 @@ namespace ConfigurationManager.Tests
             foreach (string line in new[] { "type abc", "key Return" }) game.Run(line);
             Assert.Equal("Stack size = 75", Cfg("Stack size"));
             Assert.Contains("The entry \"75abc\" was refused; the value is kept.", Texts(game));
-            // A press on an empty area ends typing; right Cmd alone does not end a key capture.
+            // A press on an empty area ends typing, a drag of the window by it does not; right Cmd alone does not end a key capture.
             AtRow(game, "click {0} {1}", "Greeting", 600);
             game.Run("type !");
+            AtRow(game, "drag {0} {1} {2} {1}", "Enabled", 100, 140);
+            game.Run("type ?");
+            AtRow(game, "drag {0} {1} {2} {1}", "Enabled", 100, 60);
             AtRow(game, "click {0} {1}", "Enabled", 100);
-            Assert.Equal("Greeting = Well met!", Cfg("Greeting"));
+            Assert.Equal("Greeting = Well met!?", Cfg("Greeting"));
             AtRow(game, "click {0} {1}", "Repair all", 560);
             foreach (string line in new[] { "key RightCommand", "key Escape" }) game.Run(line);
             Assert.Equal("Repair all = R + LeftControl", Cfg("Repair all"));
@@ -79,7 +82,7 @@ namespace ConfigurationManager.Tests
             // Rows scrolled out above the focused field do not pass its keys to the field below.
             AtRow(game, "click {0} {1}", "Greeting", 600);
             foreach (string line in new[] { "type X", "wheel 1000 600 0 4", "type Y", "key Return" }) game.Run(line);
-            Assert.Equal("Greeting = Well met!XY", Cfg("Greeting"));
+            Assert.Equal("Greeting = Well met!?XY", Cfg("Greeting"));
             game = new HostGame(_game, 1920, 1080);
             game.Run("key F1");
             AtRow(game, "click {0} {1}", "Favourites", 4);
