@@ -90,8 +90,9 @@ namespace ConfigurationManager
         /// <summary>Navigates the active tab, or opens the first tab.</summary>
         private void ShowMod(ModEntry mod, string category = null, int filter = 0, string title = null)
         {
-            RuneModTab tab = _workspace.Active ?? _workspace.Open(mod.Guid, mod.Title);
-            if (tab.History.Count == 0 && tab.PluginGuid == mod.Guid && filter == 0) tab.Remember();
+            RuneModTab tab = _workspace.Active ?? _workspace.Open(mod.Guid, title ?? mod.Title);
+            // A first tab starts at the page shown, with no page before it.
+            if (tab.History.Count == 0 && tab.PluginGuid == mod.Guid) { tab.Category = category; tab.Filter = filter; tab.Remember(); }
             else tab.Navigate(mod.Guid, title ?? mod.Title, category, filter);
             _workspaceDirty = true;
         }

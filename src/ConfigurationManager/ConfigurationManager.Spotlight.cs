@@ -116,7 +116,7 @@ namespace ConfigurationManager
             _canvas.BeginFrame();
             if (_draftName != null && GUI.GetNameOfFocusedControl() != _draftName) CommitDraft();
             // The spotlight's own key types nothing.
-            if (e.type == EventType.KeyDown && (e.keyCode == _spotKey.Value.MainKey || e.character == '`') || CaptureKey(e)) e.Use();
+            if (e.type == EventType.KeyDown && (e.keyCode != KeyCode.None && e.keyCode == _spotKey.Value.MainKey || e.character == '`') || CaptureKey(e)) e.Use();
             if (_spotSetting != null) DrawSpotEditor(e);
             else DrawSpotSearch(e);
             // Nothing under the spotlight takes a press or a key.

@@ -19,6 +19,11 @@ namespace ConfigurationManager.Tests
             var game = new HostGame(_game, 1920, 1080);
             game.Run("key F1");
             Assert.Contains("Hugin's Desk", Texts(game).Skip(1));
+            // Favourites as the first tab has no page before it.
+            Click(game, "Favourites");
+            game.Run("key alt+LeftArrow");
+            Assert.DoesNotContain("v1.0.0", Texts(game));
+            game.Run("key ctrl+W");
             Click(game, "Forge Tweaks");
             Assert.Contains("Items per stack.", Texts(game));
             // Back by its button or by a sideways swipe shows the page where it was scrolled.

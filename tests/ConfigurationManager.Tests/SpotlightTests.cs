@@ -72,6 +72,11 @@ namespace ConfigurationManager.Tests
             Click(game, "R + LeftControl");
             foreach (string line in new[] { "key BackQuote", "type stak", "key Return" }) game.Run(line);
             Assert.Contains("Forge Tweaks · Crafting", Texts(game));
+            // With no spotlight key set, typed characters still reach the spotlight's fields.
+            game.Plugin.Config.First(p => p.Key.Key == "Spotlight").Value.SetSerializedValue("");
+            Click(game, "64");
+            game.Run("type 1");
+            Assert.Contains("641", Texts(game));
         }
     }
 
