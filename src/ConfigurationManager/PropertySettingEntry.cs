@@ -1,7 +1,5 @@
 using System;
-using System.ComponentModel;
 using System.Reflection;
-using BepInEx.Configuration;
 
 namespace ConfigurationManager
 {

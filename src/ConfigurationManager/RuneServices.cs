@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using RuneConfig;
-using RuneConfig.Presentation;
 
 namespace ConfigurationManager
 {

@@ -1,6 +1,3 @@
-using System.Runtime.CompilerServices;
-using UnityEngine;
-
 namespace ConfigurationManager
 {
     #region Service boundaries
@@ -47,12 +44,6 @@ namespace ConfigurationManager
 
 namespace RuneConfig.Presentation
 {
-    using System.Reflection;
-    using BepInEx;
-    using BepInEx.Configuration;
-    using HarmonyLib;
-    using UnityEngine;
-
     public interface IRuneCanvas
     {
         /// <summary>
@@ -67,11 +58,11 @@ namespace RuneConfig.Presentation
         void Round(Box rect, string color, float radius = 6f, float opacity = 1f);
         void Stroke(Box rect, string color, float radius = 7f, float opacity = 1f);
         void Line(float x1, float y1, float x2, float y2, string color, float width = 1.5f);
-        void Text(string text, Box rect, int size, string color, string font = "body", string align = "left");
         /// <summary>
         /// Text takes font and align as strings, with defaults "body" and "left", so an
         /// unrecognised value is not caught when compiling.
         /// </summary>
+        void Text(string text, Box rect, int size, string color, string font = "body", string align = "left");
         void PushClip(Box rect);
         void PopClip();
     }

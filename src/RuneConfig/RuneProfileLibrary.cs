@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Newtonsoft.Json;
 namespace RuneConfig{
  public sealed class RuneProfileValue { public string Guid,Mod,Section,Key,Type,Value; public bool Restart;
   /// <summary>

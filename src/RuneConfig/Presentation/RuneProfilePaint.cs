@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 namespace RuneConfig.Presentation {
 public static class RuneProfilePaint {
  public static readonly Box Window=new Box(197,100,1080,740), Close=new Box(1225,118,34,34), List=new Box(215,193,239,535), Create=new Box(215,754,239,39),
