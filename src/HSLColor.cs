@@ -40,7 +40,6 @@ public struct HSLColor
     {
         float hue;
         float saturation;
-        float a = c.a;
         float min = Mathf.Min(Mathf.Min(c.r, c.g), c.b);
         float max = Mathf.Max(Mathf.Max(c.r, c.g), c.b);
         float lightness = (min + max) / 2f;
@@ -54,7 +53,7 @@ public struct HSLColor
         else
         {
             float delta = max - min;
-            saturation = ((lightness <= 0.5f) ? (delta / (max + min)) : (delta / (2f - (max + min))));
+            saturation = lightness <= 0.5f ? delta / (max + min) : delta / (2f - (max + min));
             hue = 0f;
             if (c.r == max)
             {
@@ -72,22 +71,21 @@ public struct HSLColor
             // (g-b)/delta = -0.5 gives -30, which becomes 330.
             hue = Mathf.Repeat(hue * 60f, 360f);
         }
-        return new HSLColor(hue, saturation, lightness, a);
+        return new HSLColor(hue, saturation, lightness, c.a);
     }
 
     public Color ToRGBA()
     {
-        float a = this.a;
         // q is the upper bound of the channel ramp and p its mirror below lightness; e.g. l=0.5,
         // s=1 gives q=1, p=0, which is pure saturation.
-        float q = ((!(l <= 0.5f)) ? (l + s - l * s) : (l * (1f + s)));
+        float q = l <= 0.5f ? l * (1f + s) : l + s - l * s;
         float p = 2f * l - q;
         float r;
         float g;
         float b;
         if (s == 0f)
         {
-            r = (g = (b = l));
+            r = g = b = l;
         }
         else
         {

@@ -144,13 +144,12 @@ namespace ConfigurationManager
         private void DrawBrowser(RuneLayout layout)
         {
             RuneModTab tab = _workspace.Active;
-            ModEntry shown = tab == null ? null : Mod(tab.PluginGuid);
             if (_canvas.Button(RuneGeometry.Tools, "rune-tools", RuneText("Настройки этого окна", "This window's settings")) && Mod(GUID) != null) ShowMod(Mod(GUID));
             DrawModList(layout, tab);
             DrawTabs(layout);
             DrawHistoryButtons(layout, tab);
             // Back or Forward may have shown another mod's page, whose scroll must not be clamped to this mod's rows.
-            shown = tab == null ? null : Mod(tab.PluginGuid);
+            ModEntry shown = tab == null ? null : Mod(tab.PluginGuid);
             if (tab != null)
             {
                 string search = _canvas.Field(RuneGeometry.SearchText, "searchBox", tab.Search, 17);

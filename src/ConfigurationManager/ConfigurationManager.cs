@@ -130,7 +130,7 @@ namespace ConfigurationManager
                 e.Use();
                 return;
             }
-            if (e.type == EventType.MouseDown && RuneOutsideClick.ShouldClose(desktop.x, desktop.y, e.button, GUIUtility.hotControl != 0, window, null, _spotOpen ? SpotBox(out _) : (Box?)null))
+            if (e.type == EventType.MouseDown && RuneOutsideClick.ShouldClose(desktop.x, desktop.y, e.button, GUIUtility.hotControl != 0, window, null, _spotOpen ? SpotBox(out _) : null))
             {
                 // The game must not see this button until it is released.
                 _guard.Begin(e.button, Time.frameCount);

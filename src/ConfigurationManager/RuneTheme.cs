@@ -2,7 +2,6 @@ namespace ConfigurationManager;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using XRect = UnityEngine.Rect;
 
 /// <summary>
 /// Shared IMGUI theme: flat textures, fonts and the control styles built from them.
@@ -42,32 +41,30 @@ internal static class RuneTheme
         {
             fill = stroke = "cacaca";
         }
-        var scale = 1;
         // Textures are cached by name, so every style sharing a name shares one instance; Dispose
         // is the only place they are destroyed. HideAndDontSave keeps them alive across scene
         // loads and out of saved assets.
-        var texture = new Texture2D(16 * scale, 16 * scale, TextureFormat.RGBA32, false) { name = "RuneConfig/Flat/" + name, hideFlags = HideFlags.HideAndDontSave, wrapMode = TextureWrapMode.Clamp, filterMode = FilterMode.Bilinear };
-        hit = texture;
-        var fillColor = Hex(fill.TrimStart('#'));
-        var strokeColor = Hex(stroke.TrimStart('#'));
-        var pixels = new Color[16 * 16 * scale * scale];
-        for (var y = 0; y < 16 * scale; y++)
-            for (var x = 0; x < 16 * scale; x++)
+        var texture = new Texture2D(16, 16, TextureFormat.RGBA32, false) { name = "RuneConfig/Flat/" + name, hideFlags = HideFlags.HideAndDontSave, wrapMode = TextureWrapMode.Clamp, filterMode = FilterMode.Bilinear };
+        var fillColor = Hex(fill);
+        var strokeColor = Hex(stroke);
+        var pixels = new Color[16 * 16];
+        for (var y = 0; y < 16; y++)
+            for (var x = 0; x < 16; x++)
             {
                 // Distance past a 9x9 inner square centred at 7.5: for x = 0, |0 - 7.5| - 3.5 = 4,
                 // so corner pixels lie about 5.66 out and end up fully transparent, which rounds
                 // the corners.
-                var outX = Math.Max(0f, Math.Abs(x - (16 * scale - 1) / 2f) - 3.5f * scale);
-                var outY = Math.Max(0f, Math.Abs(y - (16 * scale - 1) / 2f) - 3.5f * scale);
+                var outX = Math.Max(0f, Math.Abs(x - 7.5f) - 3.5f);
+                var outY = Math.Max(0f, Math.Abs(y - 7.5f) - 3.5f);
                 var outside = (float)Math.Sqrt(outX * outX + outY * outY);
                 // Pixels more than 3.1 out form the one-pixel stroke ring; everything closer keeps
                 // the fill colour.
-                var border = outside > 3.1f * scale ? strokeColor : fillColor;
+                var pixel = outside > 3.1f ? strokeColor : fillColor;
                 // Alpha fades to zero at 4.5 out: a pixel 4 out keeps half its alpha, giving an
                 // antialiased edge. Thumb textures use the same colour for fill and stroke, so
                 // only the fade shows.
-                border.a *= Mathf.Clamp01(4.5f * scale - outside);
-                pixels[y * 16 * scale + x] = border;
+                pixel.a *= Mathf.Clamp01(4.5f - outside);
+                pixels[y * 16 + x] = pixel;
             }
         texture.SetPixels(pixels);
         // Passing true as the second argument makes the pixel data non-readable after upload, so
@@ -286,16 +283,16 @@ internal static class RuneTheme
         Skin.horizontalSlider = new GUIStyle(slider); Skin.horizontalSliderThumb = new GUIStyle(thumb);
     }
 
-    internal static void DrawIcon(XRect rect, string name, float alpha = 1f)
+    internal static void DrawIcon(Rect rect, string name, float alpha = 1f)
     {
         // Disabled controls draw icons at half alpha; the previous GUI.color is restored
         // afterwards so later controls are not tinted.
         var restoreColor = GUI.color; GUI.color = new Color(restoreColor.r, restoreColor.g, restoreColor.b, restoreColor.a * alpha * (GUI.enabled ? 1f : 0.5f));
-        RuneConfig.Presentation.RunePaint.Icon(ChildCanvas, name, new RuneConfig.Presentation.Box(rect.x, rect.y, rect.width, rect.height), GUI.enabled ? "#aaaaaa" : "#aaaaaa");
+        RuneConfig.Presentation.RunePaint.Icon(ChildCanvas, name, new RuneConfig.Presentation.Box(rect.x, rect.y, rect.width, rect.height), "#aaaaaa");
         GUI.color = restoreColor;
     }
 
-    internal static bool IconButton(XRect rect, string icon, string tooltip, bool enabled = true, float alpha = 1)
+    internal static bool IconButton(Rect rect, string icon, string tooltip, bool enabled = true, float alpha = 1)
     {
         var oldEnabled = GUI.enabled; GUI.enabled = oldEnabled && enabled;
         // Tooltip contents are cached per text to avoid a new GUIContent every frame; the cache
@@ -304,7 +301,7 @@ internal static class RuneTheme
         // An invisible button catches clicks and the icon is drawn over it, inset 5px on each
         // side.
         var pressed = GUI.Button(rect, tip, GUIStyle.none);
-        DrawIcon(new XRect(rect.x + 5, rect.y + 5, rect.width - 10, rect.height - 10), icon, alpha);
+        DrawIcon(new Rect(rect.x + 5, rect.y + 5, rect.width - 10, rect.height - 10), icon, alpha);
         global::ConfigurationManager.Utilities.GUITooltips.RegisterRect(rect, tooltip);
         // GUI.enabled is restored so the disabled state does not leak to controls drawn after this
         // one.
@@ -318,19 +315,19 @@ internal static class RuneTheme
         var pressed = GUI.Toggle(area, value, label, FlagLabel);
         // The checkbox icon sits in the 30px left padding of FlagLabel, so the label text starts
         // after it.
-        DrawIcon(new XRect(area.x + 2, area.y + 4, 22, 22), "checkbox"); if (value) DrawIcon(new XRect(area.x + 5, area.y + 7, 16, 16), "check");
+        DrawIcon(new Rect(area.x + 2, area.y + 4, 22, 22), "checkbox"); if (value) DrawIcon(new Rect(area.x + 5, area.y + 7, 16, 16), "check");
         return pressed;
     }
 
-    internal static bool ChildFrame(XRect rect, string title)
+    internal static bool ChildFrame(Rect rect, string title)
     {
         RuneConfig.Presentation.RunePaint.FramedWindow(ChildCanvas, new RuneConfig.Presentation.Box(rect.x, rect.y, rect.width, rect.height), title);
         // The close button uses rect.width but fixed y = 23 and ignores rect.x and rect.y, so it
         // lines up only when the frame is drawn at the origin of the current GUI space.
-        return IconButton(new XRect(rect.width - 63, 23, 42, 42), "close", ConfigurationManager.RuneText("Закрыть · Esc", "Close · Esc"));
+        return IconButton(new Rect(rect.width - 63, 23, 42, 42), "close", ConfigurationManager.RuneText("Закрыть · Esc", "Close · Esc"));
     }
 
-    internal static void Frame(XRect rect, bool onlyEdges = false) =>
+    internal static void Frame(Rect rect, bool onlyEdges = false) =>
         RuneConfig.Presentation.RunePaint.FramedWindow(ChildCanvas, new RuneConfig.Presentation.Box(rect.x, rect.y, rect.width, rect.height), "");
 
     internal static void Dispose()

@@ -18,7 +18,7 @@ namespace ConfigurationManager
             internal StyleKey(int size, string color, string font, string align)
             { this.size = size; this.color = color; this.font = font; this.align = align; }
             public bool Equals(StyleKey other) => size == other.size && color == other.color && font == other.font && align == other.align;
-            public override bool Equals(object obj) => obj is StyleKey && Equals((StyleKey)obj);
+            public override bool Equals(object obj) => obj is StyleKey other && Equals(other);
             /// <summary>
             /// Multiplying by 397 and XORing mixes the four fields into one hash. A null colour,
             /// font or align would throw here.
@@ -155,7 +155,7 @@ namespace ConfigurationManager
                 Width = (int)Math.Round(width * 64f);
             }
             public bool Equals(LineKey other) => X == other.X && Y == other.Y && Width == other.Width;
-            public override bool Equals(object value) => value is LineKey && Equals((LineKey)value);
+            public override bool Equals(object value) => value is LineKey other && Equals(other);
             public override int GetHashCode() => (X * 397 ^ Y) * 397 ^ Width;
         }
         private sealed class CachedLine
@@ -451,7 +451,7 @@ namespace ConfigurationManager
                         var info = new FileInfo(candidate);
                         // A file larger than 16 MiB (16,777,216 bytes) is refused before it is
                         // read into memory.
-                        if (info.Length > 16777216L)
+                        if (info.Length > RuneProfileStore.MaxBytes)
                             throw new InvalidDataException("Workspace exceeds 16 MB");
                         var state = JsonConvert.DeserializeObject<RuneBrowserState>(File.ReadAllText(candidate), Options);
                         if (state == null) throw new InvalidDataException("Empty workspace");
@@ -471,7 +471,7 @@ namespace ConfigurationManager
             string serialized = JsonConvert.SerializeObject(state, Options);
             // The limit is checked on the encoded byte count before anything touches disk, so an
             // oversized state leaves the existing files untouched.
-            if (System.Text.Encoding.UTF8.GetByteCount(serialized) > 16777216)
+            if (System.Text.Encoding.UTF8.GetByteCount(serialized) > RuneProfileStore.MaxBytes)
                 throw new InvalidDataException("Workspace exceeds 16 MB; existing saved state was retained.");
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             // Fresh temp name per save: a fixed "path.tmp" is squattable by a

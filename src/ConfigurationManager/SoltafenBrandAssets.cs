@@ -17,45 +17,45 @@ namespace ConfigurationManager
 				return value;
 			}
 			// Unknown names return null and are not cached.
-			string text = ((asset == "soltafen-raven") ? "Logo" : ((asset == "discord-mark") ? "Discord" : null));
-			if (text == null)
+			string resource = asset == "soltafen-raven" ? "Logo" : asset == "discord-mark" ? "Discord" : null;
+			if (resource == null)
 			{
 				return null;
 			}
 			try
 			{
-				using Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("SOLTAFEN.Brand." + text + ".png");
+				using Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("SOLTAFEN.Brand." + resource + ".png");
 				if (stream == null)
 				{
-					throw new FileNotFoundException("Embedded SOLTAFEN " + text);
+					throw new FileNotFoundException("Embedded SOLTAFEN " + resource);
 				}
 				using MemoryStream memoryStream = new MemoryStream();
 				stream.CopyTo(memoryStream);
 				// The 2x2 size is a placeholder that LoadImage replaces with the PNG's size.
 				value = new Texture2D(2, 2, TextureFormat.RGBA32, false)
 				{
-					name = ("SOLTAFEN " + text),
+					name = "SOLTAFEN " + resource,
 					hideFlags = HideFlags.HideAndDontSave
 				};
 				value.filterMode = FilterMode.Bilinear;
 				value.wrapMode = TextureWrapMode.Clamp;
 				// Resolved by reflection; if LoadImage is not found, the load counts as failed.
-				MethodInfo method = typeof(ImageConversion).GetMethod("LoadImage", new Type[3]
+				MethodInfo method = typeof(ImageConversion).GetMethod("LoadImage", new[]
 				{
 					typeof(Texture2D),
 					typeof(byte[]),
 					typeof(bool)
 				});
-				if (method == null || !(bool)method.Invoke(null, new object[3] { value, memoryStream.ToArray(), true }))
+				if (method == null || !(bool)method.Invoke(null, new object[] { value, memoryStream.ToArray(), true }))
 				{
-					throw new InvalidDataException("SOLTAFEN " + text + " PNG");
+					throw new InvalidDataException("SOLTAFEN " + resource + " PNG");
 				}
 			}
 			catch (Exception ex)
 			{
 				// Unity's bool check is false for null, covering a throw before the texture
 				// exists.
-				if ((bool)value)
+				if (value)
 				{
 					UnityEngine.Object.Destroy(value);
 				}
@@ -72,7 +72,7 @@ namespace ConfigurationManager
 		{
 			foreach (Texture2D value in Cache.Values)
 			{
-				if ((bool)value)
+				if (value)
 				{
 					UnityEngine.Object.Destroy(value);
 				}

@@ -110,10 +110,10 @@ namespace RuneConfig
                     if(s==0)continue;
                     // Undoes the scaling in Parse to get back the number typed: 0.1 Inc is shown
                     // as 10, 0.5 More as 1.5.
-                    var specific = affixForm=="Inc" ? affixValue*100 : affixForm=="More" ? affixValue+1 : affixValue;
-                    var command="hd_pov_affix "+e.AffixStat+" "+affixForm.ToLowerInvariant()+" "+specific.ToString("R",CultureInfo.InvariantCulture);
-                    var shown=specific.ToString("0.####",CultureInfo.InvariantCulture);
-                    var preview=affixForm=="More"?"×"+shown+" "+e.Name:(specific>=0?"+":"")+shown+(affixForm=="Inc"?"%":"")+" "+e.Name+(affixForm=="Inc"?" (increased)":"");
+                    var typed = affixForm=="Inc" ? affixValue*100 : affixForm=="More" ? affixValue+1 : affixValue;
+                    var command="hd_pov_affix "+e.AffixStat+" "+affixForm.ToLowerInvariant()+" "+typed.ToString("R",CultureInfo.InvariantCulture);
+                    var shown=typed.ToString("0.####",CultureInfo.InvariantCulture);
+                    var preview=affixForm=="More"?"×"+shown+" "+e.Name:(typed>=0?"+":"")+shown+(affixForm=="Inc"?"%":"")+" "+e.Name+(affixForm=="Inc"?" (increased)":"");
                     hits.Add(new RuneSpotHit{Entry=e,Text=command,Detail=preview,Arguments="",Score=2000+s});
                     continue;
                 }

@@ -27,12 +27,12 @@ public static class RuneGeometry
     /// Body and Tabs come from a RuneLayout built with false, so its static initialization runs
     /// when RuneGeometry is first touched.
     /// </summary>
-    public static readonly Box Body=new Presentation.RuneLayout(false).Body;
+    public static readonly Box Body=new RuneLayout(false).Body;
     public static readonly Box Sidebar=new(16,264,236,564);
     public static readonly Box Search=new(302,22,456,42);
     public static readonly Box SearchText=new(342,32,353,27);
     public static readonly Box Profiles=new(782,22,220,42);
-    public static readonly Box Tabs=new Presentation.RuneLayout(false).Sections;
+    public static readonly Box Tabs=new RuneLayout(false).Sections;
     public const float RowHeight=64,CompactRowHeight=48,SectionHeight=44,SectionGap=16;
     /// <summary>
     /// Row-relative boxes take the row top y; the fixed offsets centre the control vertically

@@ -85,7 +85,7 @@ namespace RuneConfig.Presentation
         {
             // Shadow is a 22%-alpha black rectangle offset 4 px below the frame, drawn first so
             // the frame covers it.
-            c.Round(new Box(0,5,1474,925), "#000000", 18, 0.22f);
+            c.Round(new Box(0,5,RuneGeometry.Width,925), "#000000", 18, 0.22f);
             Outline(c, new Box(1,1,1472,926), Background, 16, "#484848");
             c.Fill(new Box(layout.ModWidth, 96, 1, 805), "#363636");
             c.Fill(new Box(layout.ContentX - 16, 164, 1, 678), "#303030");
@@ -93,7 +93,7 @@ namespace RuneConfig.Presentation
             c.Fill(new Box(302, 857, 1136, 1), "#363636");
             Outline(c, RuneGeometry.Search, Surface, 7, Border);
         }
-        public static void Chrome(IRuneCanvas c, string language, bool locked, string status = "", float transparency = 12f, RuneLayout layout = default(RuneLayout))
+        public static void Chrome(IRuneCanvas c, string language, bool locked, string status = "", float transparency = RuneOpacity.DefaultTransparency, RuneLayout layout = default(RuneLayout))
         {
             // Any language other than "ru" shows English text.
             bool ru = language == "ru";

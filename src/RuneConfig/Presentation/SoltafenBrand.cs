@@ -26,8 +26,8 @@ public static class SoltafenBrand
         // A discord.gg link needs a code after the slash, so "/" alone is rejected.
         var classic = host == "discord.gg" && path.Length > 1;
         var permanent = (host is "discord.com" or "www.discord.com")
-            && ((path.StartsWith("/invite/", StringComparison.Ordinal) == true && path.Length > 8)
-                || (path.StartsWith("/channels/", StringComparison.Ordinal) == true && path.Length > 10));
+            && ((path.StartsWith("/invite/", StringComparison.Ordinal) && path.Length > 8)
+                || (path.StartsWith("/channels/", StringComparison.Ordinal) && path.Length > 10));
         return !classic && !permanent ? null : uri.AbsoluteUri;
     }
 }
