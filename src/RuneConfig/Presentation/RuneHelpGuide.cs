@@ -25,8 +25,8 @@ namespace RuneConfig.Presentation
         }
 
         /// <summary>
-        /// This is a short factory so the long row tables stay readable. Each keys string is parsed
-        /// by RuneHelpRow, which is not shown here.
+        /// This is a short factory so the long row tables stay readable. RuneHelpRow parses each
+        /// keys string: lines of key chips split by '|'.
         /// </summary>
         private static RuneHelpRow R(string title, string detail, string keys)
         {
