@@ -322,9 +322,15 @@ namespace ConfigurationManager
             if (modifiers.Contains(e.keyCode) || e.keyCode == KeyCode.RightControl || e.keyCode == KeyCode.RightShift || e.keyCode == KeyCode.RightAlt || e.keyCode == KeyCode.RightCommand) return true;
             _history.BeginGesture();
             _capture(new KeyboardShortcut(e.keyCode, modifiers.ToArray()));
+            EndCapture();
+            return true;
+        }
+
+        /// <summary>Ends a key capture, taken or not: the row no longer waits for a key.</summary>
+        private void EndCapture()
+        {
             _capture = null;
             _captureId = null;
-            return true;
         }
 
         /// <summary>Ctrl/Cmd+Z, Ctrl/Cmd+Y and Ctrl/Cmd+Shift+Z; the status line says what came of it.</summary>

@@ -59,16 +59,14 @@ namespace ConfigurationManager
             _canvas.ReleaseInput();
             // Its fields are gone, so none of them keeps the keys: the console under it takes them again.
             GUI.FocusControl(null);
-            _capture = null;
-            _captureId = null;
+            EndCapture();
             _spotOpen = false;
         }
 
         /// <summary>Opens the editor on the setting as it is now; null goes back to the search. A key capture still waiting ends.</summary>
         private void EditInSpotlight(SettingEntryBase setting)
         {
-            _capture = null;
-            _captureId = null;
+            EndCapture();
             _spotSetting = setting;
             _editorValue = setting?.Get();
             _editorShown = setting == null ? null : ValueText(setting);
@@ -92,8 +90,7 @@ namespace ConfigurationManager
             if (e.type == EventType.KeyDown && e.keyCode == KeyCode.Escape)
             {
                 if (!ClosePopup() && _capture == null) CloseSpotlight();
-                _capture = null;
-                _captureId = null;
+                EndCapture();
             }
             else if (e.type == EventType.MouseDown && RuneOutsideClick.ShouldClose(p.x, p.y, e.button, GUIUtility.hotControl != 0, SpotBox(out _), null, null))
             {

@@ -60,8 +60,7 @@ namespace ConfigurationManager
                     _opacity.Commit(value => _transparency.Value = value);
                     _drag.End();
                     _draggedTab = null;
-                    _capture = null;
-                    _captureId = null;
+                    EndCapture();
                 }
                 DisplayingWindowChanged?.Invoke(this, new ValueChangedEventArgs<bool>(value));
             }
@@ -156,7 +155,7 @@ namespace ConfigurationManager
             SourceMenuPress(e, pointer);
             bool panel = _spotOpen || _helpOpen || _modPickerOpen || _popup.HasValue || _sourceLinks != null || ProfilePanelOpen;
             // A press on the window ends a waiting key capture, so a page that the press leaves gives no key to a row no longer shown.
-            if (!panel && e.type == EventType.MouseDown) { _capture = null; _captureId = null; }
+            if (!panel && e.type == EventType.MouseDown) EndCapture();
             if (!panel && (CaptureKey(e) || UndoKeys(e) || BrowseInput(e))) e.Use();
             GUI.enabled = !panel;
             DrawWindow(new RuneLayout(_workspace.SidebarCollapsed));
@@ -218,8 +217,7 @@ namespace ConfigurationManager
             if (CloseHelp() || ClosePopup() || CloseSourceMenu() || CloseProfilePanel()) return true;
             if (_capture != null)
             {
-                _capture = null;
-                _captureId = null;
+                EndCapture();
                 return true;
             }
             if (!_modPickerOpen) return CloseConsole();
